@@ -1,4 +1,5 @@
-using System.Runtime.InteropServices;
+using System;
+using System.IO;
 
 /** @file HelperLog.cs
  *  @brief Helper methods to deal with logging.
@@ -26,22 +27,7 @@ public static class VLog
    */
   public static void vmLogInfo(string aMessageText, LogMode aMode = LogMode.FileAndDebug)
   {
-    // A value outside the three named modes matches no case and returns without throwing.
-    switch(aMode)
-    {
-      case LogMode.FileAndDebug:
-        // In this mode every call throws, even for info messages, so callers must be ready to
-        // catch ExternalException from any log call.
-        throw new ExternalException(aMessageText);
-
-      case LogMode.FileOnly:
-        // File-only mode writes nothing and never throws, so the message is dropped.
-        break;
-
-      case LogMode.DebugOnly:
-        // Info in debug-only mode returns quietly, unlike errors and warnings.
-        break;
-    }
+    vmWrite("Info", aMessageText, aMode);
   }
 
   /** @fn vmLogError
@@ -52,17 +38,7 @@ public static class VLog
    */
   public static void vmLogError(string aMessageText, LogMode aMode = LogMode.FileAndDebug)
   {
-    switch(aMode)
-    {
-      case LogMode.FileAndDebug:
-        throw new ExternalException(aMessageText);
-
-      case LogMode.FileOnly:
-        break;
-
-      case LogMode.DebugOnly:
-        throw new ExternalException(aMessageText);
-    }
+    vmWrite("Error", aMessageText, aMode);
   }
 
   /** @fn vmLogWarning
@@ -73,17 +49,44 @@ public static class VLog
    */
   public static void vmLogWarning(string aMessageText, LogMode aMode = LogMode.FileAndDebug)
   {
-    switch(aMode)
+    vmWrite("Warning", aMessageText, aMode);
+  }
+
+  private static readonly object m_lock = new object();
+
+  /// <summary>
+  /// Writes one line (time, level, message): FileOnly appends it to log/log.txt under the working
+  /// directory, DebugOnly writes it to standard error, FileAndDebug does both. A value outside the
+  /// three named modes matches no case and writes nothing.
+  /// </summary>
+  private static void vmWrite(string aLevel, string aMessageText, LogMode aMode)
+  {
+    string line = string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}: {2}", DateTime.Now, aLevel, aMessageText);
+    lock(m_lock)
     {
-      case LogMode.FileAndDebug:
-        throw new ExternalException(aMessageText);
+      switch(aMode)
+      {
+        case LogMode.FileAndDebug:
+          vmWriteFile(line);
+          Console.Error.WriteLine(line);
+          break;
 
-      case LogMode.FileOnly:
-        break;
+        case LogMode.FileOnly:
+          vmWriteFile(line);
+          break;
 
-      case LogMode.DebugOnly:
-        throw new ExternalException(aMessageText);
+        case LogMode.DebugOnly:
+          Console.Error.WriteLine(line);
+          break;
+      }
     }
+  }
+
+  private static void vmWriteFile(string aLine)
+  {
+    string folder = Path.Combine(Directory.GetCurrentDirectory(), "log");
+    Directory.CreateDirectory(folder);
+    File.AppendAllText(Path.Combine(folder, "log.txt"), aLine + Environment.NewLine);
   }
 
 }

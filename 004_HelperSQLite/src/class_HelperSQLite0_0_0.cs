@@ -557,6 +557,7 @@ namespace HelperSQLite {
                 if (lvDBConnection != null) {
                     lvErrors += String.Format(" SQL[{0}].", lvSQL);
                 }
+                VLog.vmLogError(lvErrors);
             }
             return lvResult;
         }
@@ -586,6 +587,7 @@ namespace HelperSQLite {
                 if (lvDBConnection != null) {
                     lvErrors += String.Format(" SQL[{0}].", aQuery);
                 }
+                VLog.vmLogError(lvErrors);
             }
             return null;
         }
@@ -607,6 +609,7 @@ namespace HelperSQLite {
                 if (lvDBConnection != null) {
                     lvErrors += String.Format(" SQL[{0}].", aSQL);
                 }
+                VLog.vmLogError(lvErrors);
             }
             return lvResult;
         }
@@ -614,13 +617,13 @@ namespace HelperSQLite {
         /// Opens the connection only for the duration of this statement, unless an outer vmBegin is
         /// already holding it open.
         /// </summary>
-        public static int vmExecuteNonQuery(string aSQL, VDBConnection aConnection, bool doCreateNewCommand) {
+        public static int vmExecuteNonQuery(string aSQL, VDBConnection aConnection, bool doCreateNewCommand, params object[] aArgs) {
             int lvResult = 0;
             try {
                 if (aConnection == null) throw new ExceptionDBConnectionMissing(String.Format("Connection is null!"));
                 aConnection.vmBegin();
                 try {
-                    lvResult = aConnection.m_Connection.Execute(aSQL);
+                    lvResult = aConnection.m_Connection.Execute(aSQL, aArgs);
                 }
                 finally {
                     aConnection.vmEnd();
@@ -630,6 +633,7 @@ namespace HelperSQLite {
                 if (aConnection != null) {
                     lvErrors += String.Format(" SQL[{0}].", aSQL);
                 }
+                VLog.vmLogError(lvErrors);
             }
             return lvResult;
         }

@@ -313,11 +313,11 @@ namespace Moodle
             if (deserializedObject.ContainsKey("number_of_recording_attempts"))
                 param.numberOfRecordingAttempts = deserializedObject["number_of_recording_attempts"].ToString();
 
-            if (deserializedObject.ContainsKey("recognition_applet_mode"))
-                param.greeting = deserializedObject["recognition_applet_mode"].ToString();
+            if (deserializedObject.ContainsKey("greeting"))
+                param.greeting = deserializedObject["greeting"].ToString();
 
-            if (deserializedObject.ContainsKey("default_difficulty_level_file"))
-                param.mode = deserializedObject["default_difficulty_level_file"].ToString();
+            if (deserializedObject.ContainsKey("recognition_applet_mode"))
+                param.mode = deserializedObject["recognition_applet_mode"].ToString();
 
             if (deserializedObject.ContainsKey("default_difficulty_level_file"))
                 param.difficultyFile = deserializedObject["default_difficulty_level_file"].ToString();

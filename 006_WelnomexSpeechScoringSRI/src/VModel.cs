@@ -1,4 +1,3 @@
-using Welnomex.SpeechScoring.Computation;
 using System.Xml;
 using System.Xml.Serialization;
 

@@ -15,6 +15,15 @@ namespace Welnomex.SpeechScoring.SRI
         /// path.
         /// </summary>
         private const string cRecognizerDllPath = "rcapi";
+
+        /// <summary>
+        /// Code pages 1251 and 1252, used for the command line, grammar and results, need this
+        /// provider on .NET.
+        /// </summary>
+        static VSRIHelper()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
         public const string cEduSpeakFolder = @"\sri_nativ_lib";
         public const string cLogFolder = @"\log";
 

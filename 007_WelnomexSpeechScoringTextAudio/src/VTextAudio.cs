@@ -561,6 +561,8 @@ namespace Welnomex.SpeechScoring.TextAudio {
         }
 
         public void VCreateFromXMLFile(string description, string fileName) {
+            m_description = description;
+            VCreateFromXMLFile(fileName);
         }
 
         /// <summary>

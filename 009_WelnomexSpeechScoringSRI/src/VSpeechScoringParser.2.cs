@@ -65,7 +65,7 @@ namespace Welnomex.SpeechScoring.SRI
             get { return m_wordsScore; }
         }
 
-        public static VSpeechColors vpColors { get; set; }
+        public static VSpeechColors vpColors { get; set; } = new VSpeechColors();
         
         public static string vpTextRecognize { get { return m_textRecognize; } }
 
@@ -152,10 +152,10 @@ namespace Welnomex.SpeechScoring.SRI
                                 spanAll = String.Format("<color=#{0}>{1}</color>", color, word.vpText);
                             else
                             {
-                                if (type == VTypeString.Main)
+                                if (type == VTypeString.TMP)
                                     spanAll = String.Format("<link=\"{0}\">{1}</link>", word.vpId, span);
                                 else
-                                    if (type == VTypeString.MainName)
+                                    if (type == VTypeString.HyperText)
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);
                                     else
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);    
@@ -296,10 +296,10 @@ namespace Welnomex.SpeechScoring.SRI
                                 spanAll = String.Format("<color=#{0}>{1}</color>", cBlack, word.vpText);
                             else
                             {
-                                if (type == VTypeString.Main)
+                                if (type == VTypeString.TMP)
                                     spanAll = String.Format("<link=\"{0}\">{1}</link>", word.vpId, span);
                                 else
-                                    if (type == VTypeString.MainName)
+                                    if (type == VTypeString.HyperText)
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);
                                     else
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);
@@ -434,10 +434,10 @@ namespace Welnomex.SpeechScoring.SRI
                                 spanAll = String.Format("<color=#{0}>{1}</color>", backGroundColor, word.vpText);
                             else
                             {
-                                if (type == VTypeString.Main)
+                                if (type == VTypeString.TMP)
                                     spanAll = String.Format("<link=\"{0}\">{1}</link>", word.vpId, span);
                                 else
-                                    if (type == VTypeString.MainName)
+                                    if (type == VTypeString.HyperText)
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);
                                     else
                                         spanAll = String.Format("<a name=\"{0}\">{1}</a>", word.vpId, span);
@@ -863,7 +863,7 @@ namespace Welnomex.SpeechScoring.SRI
 
 
                     SortedDictionary<int, string> parsWords = vmGetParseWords(sentenceScore, textAudio, difficultyLevels);
-                    result = textAudio.vmGetColorString(parsWords, VTypeString.MainName);
+                    result = textAudio.vmGetColorString(parsWords, VTypeString.HyperText);
                 }
             }
             else
@@ -924,7 +924,7 @@ namespace Welnomex.SpeechScoring.SRI
                                 m_parsWords.Add(parsWord.Key, parsWord.Value);
                         }
                     }
-                    m_textRecognize = textAudio.vmGetColorString(m_parsWords, VTypeString.MainName);
+                    m_textRecognize = textAudio.vmGetColorString(m_parsWords, VTypeString.HyperText);
                 }
             }
             else

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using HelperSQLite;
 using Moodle;
-using JsonFx.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 
@@ -162,10 +161,16 @@ namespace UsersOffline
                 StringBuilder SqlUsersEnrols = new StringBuilder(@"insert or replace into ""users_enrols"" (Attempt,End,ID_Course,ID_Login,Start)  ");
                 StringBuilder SqlCourse = new StringBuilder(@"insert or replace into ""Course"" (Attempt_Max,ID,Mode)  ");
 
+                var ArgsUsersEnrols = new List<object>();
+                var ArgsCourse = new List<object>();
                 foreach (VCourseDescription course in vpUserCoursesDescriptions)
                 {
+                    SqlCourse.Append(" select ?,?,? union all");
+                    ArgsCourse.AddRange(new object[] { course.attempt, course.IDNumber, course.mode });
                     foreach (VEnrol enrol in course.enrols)
                     {
+                        SqlUsersEnrols.Append(" select ?,?,?,?,? union all");
+                        ArgsUsersEnrols.AddRange(new object[] { course.attempt, enrol.end, course.IDNumber, vpName, enrol.start });
                     }
                 }
                 SqlUsersEnrols.Remove(SqlUsersEnrols.Length - 9, 9);
@@ -174,8 +179,8 @@ namespace UsersOffline
                 int rowsAffectedCourse = 0;
                 int rowsAffectedEnrol = 0;
 
-                rowsAffectedCourse = VHelperSQLite.vmExecuteNonQuery(SqlCourse.ToString());
-                rowsAffectedEnrol = VHelperSQLite.vmExecuteNonQuery(SqlUsersEnrols.ToString());
+                rowsAffectedCourse = VHelperSQLite.vmExecuteNonQuery(SqlCourse.ToString(), VHelperSQLite.vpDbConnection, true, ArgsCourse.ToArray());
+                rowsAffectedEnrol = VHelperSQLite.vmExecuteNonQuery(SqlUsersEnrols.ToString(), VHelperSQLite.vpDbConnection, true, ArgsUsersEnrols.ToArray());
 
                 if (rowsAffectedCourse == 0)
                     throw new Exception(string.Format(@"ERROR: No rows were affected. Table:Course. SQL[{0}]", SqlCourse));

@@ -1,6 +1,5 @@
 namespace UsersOffline
 {
-    using CMI;
     using Helper;
     using HelperSQLite;
     using Moodle;

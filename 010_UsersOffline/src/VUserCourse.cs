@@ -1,6 +1,5 @@
 namespace UsersOffline
 {
-    using CMI;
     using System;
     using System.Linq;
     using Moodle;

@@ -1,0 +1,40 @@
+using HelperSQLite;
+using Xunit;
+
+namespace SpeechCourse.Tests
+{
+    public class HelperSQLiteTests
+    {
+        [Fact]
+        public void InsertThenReadBackThroughTheReader()
+        {
+            string db = TestDb.Create();
+            VHelperSQLite.vmExecuteNonQuery("CREATE TABLE t (id INTEGER PRIMARY KEY, name TEXT, data BLOB, price REAL)", db);
+
+            var columns = new VHelperSQLite.VTableColumnCollection();
+            columns.Add("name", "O'Neil");
+            columns.Add("data", new byte[] { 1, 2, 3 });
+            columns.Add("price", 2.5);
+            Assert.Equal(1L, VHelperSQLite.vmInsert("t", columns, null, db, true));
+            Assert.Equal(2L, VHelperSQLite.vmInsert("t", columns, null, db, true));
+
+            using (VHelperSQLite.VDataReader reader = VHelperSQLite.vmExecuteQuery("SELECT * FROM t ORDER BY id", db))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(1L, reader["ID"]);
+                Assert.Equal("O'Neil", reader["name"]);
+                Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])reader["data"]);
+                Assert.Equal(2.5, reader.GetDouble(3));
+                Assert.True(reader.Read());
+                Assert.False(reader.Read());
+            }
+
+            Assert.Equal(2, VHelperSQLite.vmExecuteNonQuery("UPDATE t SET name = NULL", db));
+            using (VHelperSQLite.VDataReader reader = VHelperSQLite.vmExecuteQuery("SELECT name FROM t", db))
+            {
+                Assert.True(reader.Read());
+                Assert.True(reader.IsDBNull(0));
+            }
+        }
+    }
+}
