@@ -361,7 +361,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             // Only one leading and one trailing character of each kind is removed: "..word" still
             // keeps one dot.
             if(newWord.StartsWith(".")) {
-                newWord = newWord.replaceFirst("[.]", "");
+                newWord = newWord.replaceFirst(".", "");
             }
 
             if(newWord.EndsWith(".")) {
