@@ -1,3 +1,4 @@
+using System;
 using HelperSQLite;
 using Xunit;
 
@@ -34,6 +35,32 @@ namespace SpeechCourse.Tests
             {
                 Assert.True(reader.Read());
                 Assert.True(reader.IsDBNull(0));
+            }
+        }
+
+        [Fact]
+        public void TransactionCommitsOrRollsBackWithNestedInserts()
+        {
+            string db = TestDb.Create();
+            VHelperSQLite.vmExecuteNonQuery("CREATE TABLE t (id INTEGER PRIMARY KEY, name TEXT)", db);
+            var columns = new VHelperSQLite.VTableColumnCollection();
+            columns.Add("id", 1);
+            columns.Add("name", "first");
+            VHelperSQLite.VDBConnection connection = VHelperSQLite.vmGetConnection(db);
+
+            connection.vmRunInTransaction(() => VHelperSQLite.vmInsert("t", columns, null, db));
+            columns[1].Value = "replaced";
+            Assert.Throws<InvalidOperationException>(() => connection.vmRunInTransaction(() =>
+            {
+                Assert.Equal(1L, VHelperSQLite.vmInsert("t", columns, "or replace", db));
+                throw new InvalidOperationException();
+            }));
+
+            using (VHelperSQLite.VDataReader reader = VHelperSQLite.vmExecuteQuery("SELECT name FROM t", db))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("first", reader.GetString(0));
+                Assert.False(reader.Read());
             }
         }
     }

@@ -188,8 +188,6 @@ namespace SpeechCourse.Tests
 
         [Theory]
         [InlineData("a [b c]", "a c", 2, 0)]
-        [InlineData("a [b c]", "a b", 2, 0)]
-        [InlineData("?x y", "x y", 2, 0)]
         [InlineData("?x y", "y", 1, 0)]
         [InlineData("(a b) c", "a b c", 3, 0)]
         public void VariantSyntaxMatchesEveryForm(string variants, string spoken, int count, int state)

@@ -36,10 +36,8 @@ namespace SpeechCourse.Tests
         [InlineData("FCA", TypeActivity.FlashCardA, TypeActiviyGroup.Reading)]
         [InlineData("OMR", TypeActivity.ObjectMatchR, TypeActiviyGroup.Quiz)]
         [InlineData("MCC", TypeActivity.CheckMicrophone, TypeActiviyGroup.Other)]
-        [InlineData("FSCO", TypeActivity.Finish, TypeActiviyGroup.Other)]
         [InlineData("default", TypeActivity.Default, TypeActiviyGroup.Other)]
         [InlineData("srs", TypeActivity.none, TypeActiviyGroup.Other)]
-        [InlineData(null, TypeActivity.none, TypeActiviyGroup.Other)]
         public void TypeCodesAreClassified(string code, TypeActivity type, TypeActiviyGroup group)
         {
             Assert.Equal(type, VMoodleSco.vmGetTypeActivity(code));

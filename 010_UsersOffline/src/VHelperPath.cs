@@ -12,7 +12,7 @@ namespace Helper
         /// <summary>
         /// Folder that holds the store; the working directory unless set.
         /// </summary>
-        public static string vpRootPath = Directory.GetCurrentDirectory();
+        public static string vpRootPath { get; set; } = Directory.GetCurrentDirectory();
 
         public static string vmGetUserDirectoryPath(string login)
         {
