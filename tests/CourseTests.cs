@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Helper;
@@ -16,7 +17,7 @@ namespace SpeechCourse.Tests
             VMoodleCourse c1 = connect.vmGetCourse("C1");
             Assert.True(c1.isFavorite);
             Assert.Equal("folder1", c1.folder);
-            Assert.Equal(2L, c1.parameters["level"]);
+            Assert.Equal(2, Convert.ToInt32(c1.parameters["level"]));
             Assert.Equal(new[] { "RM-Demo", "RM-Practice" }, c1.cohorts.Select(c => c.name));
             Assert.Single(c1.courseDescription.enrols);
             Assert.Empty(connect.vmGetCourse("C2").courseDescription.enrols);
@@ -28,7 +29,7 @@ namespace SpeechCourse.Tests
             Assert.Null(cached.courseDescription);
             Assert.Null(cached.cohorts);
             Assert.Equal("Reading 1", cached.name);
-            Assert.Equal(2L, cached.parameters["level"]);
+            Assert.Equal(2, Convert.ToInt32(cached.parameters["level"]));
 
             connect.vmRemoveCourse("C3");
             Assert.Null(connect.vmGetCourse("C3"));
@@ -67,12 +68,16 @@ namespace SpeechCourse.Tests
             var loaded = VHelperUserData.vmLoadUserData(connect, user);
             VCourse reloaded = Assert.Single(loaded);
             Assert.Equal("C1", reloaded.vpIDNumber);
-            Assert.Equal(new long[] { 1, 2, 5 }, reloaded.vpAttempts.Select(a => a.vpAttemptID).OrderBy(x => x));
+            Assert.Equal(new long[] { 1, 2, 5 }, reloaded.vpAttempts.Select(a => a.vpAttemptID));
             VCourseOneAttempt one = reloaded.vpAttempts.Single(a => a.vpAttemptID == 1);
             Assert.Equal(70, one.vpUserCourse.vpMoodleCourse.scos[0].cmiParam.Vms_absolute_score);
             Assert.Equal("Reading One", one.vpUserCourse.vpMoodleCourse.name);
             Assert.Equal(10, one.vpUserCourse.vpMoodleCourse.scos[0].scoStructure.sco);
             Assert.Equal(1, one.vpUserCourse.vpMoodleCourse.scos[0].scoStructure.attempt);
+            Assert.Equal(6, reloaded.vmIncrementAttempt("anna", "tok").vpAttemptID);
+
+            // A learner who never opened a course loads with none.
+            Assert.Empty(VHelperUserData.vmLoadUserData(connect, new VUser { vpName = "ben" }));
         }
     }
 }

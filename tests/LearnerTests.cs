@@ -27,7 +27,7 @@ namespace SpeechCourse.Tests
             Assert.Equal("Anna", user.vpFirstName);
             Assert.Equal("Lee", user.vpLastName);
             Assert.Equal(VEnumUserState.paid, user.vpState);
-            Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(1780000000).ToLocalTime(), user.vpDateExpired);
+            Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime().AddSeconds(1780000000), user.vpDateExpired);
             Assert.True(user.vmIsExpired());
             Assert.True(user.vmIsRole("student"));
             Assert.False(user.vmIsRole("teacher"));

@@ -74,7 +74,8 @@ namespace SpeechCourse.Tests
             activities.max_attempts = "3";
             activities.skin = @"{""html"":""other.html""}";
             activities.scos[0].parameters = @"{""idevice_type"":""SAS""}";
-            activities.scos.RemoveAt(1);
+            // Unit 11 is left out of the reply and unit 12 is new.
+            activities.scos[1].id = 12;
             course.vmUpdateActivitiesParameters(user, activities);
 
             VMoodleCourse moodleCourse = course.vmGetLastAttempt().vpUserCourse.vpMoodleCourse;
@@ -82,7 +83,11 @@ namespace SpeechCourse.Tests
             Assert.Equal("other.html", moodleCourse.html);
             Assert.Equal("style.css", moodleCourse.CSS);
             Assert.Equal("SAS", moodleCourse.scos.Single(s => s.id == 10).param.type);
-            Assert.Equal(2, moodleCourse.scos.Count);
+            Assert.Equal(new long[] { 10, 11, 12 }, moodleCourse.scos.Select(s => s.id));
+            VMoodleSco added = moodleCourse.scos[2];
+            Assert.Equal("Quiz", added.name);
+            Assert.Equal("s11", added.idnumber);
+            Assert.Equal("LRA", added.param.type);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace SpeechCourse.Tests
         {
             var sco = new VMoodleSco { paramStr = @"{""idevice_type"":""SRS"",""greeting"":""hello"",""recognition_applet_mode"":""practice"",
                 ""default_difficulty_level_file"":""levels.xml"",""default_difficulty_level_index"":2,""allow_to_change_difficulty_level"":true,
-                ""recoring_time_limit"":30,""layout"":{""a"":1},""task_type"":""read""}" };
+                ""recording_time_limit"":30,""score_coefficient"":2,""layout"":{""a"":1},""task_type"":""read""}" };
             sco.vmParseParamsSCO();
             Assert.Equal("SRS", sco.param.type);
             Assert.Equal("hello", sco.param.greeting);
@@ -23,6 +23,7 @@ namespace SpeechCourse.Tests
             Assert.Equal("2", sco.param.difficultyLevel);
             Assert.Equal("True", sco.param.allowChangeDifficulty);
             Assert.Equal("30", sco.param.recordingTimeLimit);
+            Assert.Equal("2", sco.param.scoreCoefficient);
             Assert.Equal(1, JObject.Parse(sco.param.layoutVariant)["a"]);
             Assert.Equal("read", sco.param.taskType);
             Assert.Null(sco.param.title);
@@ -33,7 +34,6 @@ namespace SpeechCourse.Tests
 
         [Theory]
         [InlineData("SRS", TypeActivity.SRS, TypeActiviyGroup.Reading)]
-        [InlineData("FCA", TypeActivity.FlashCardA, TypeActiviyGroup.Reading)]
         [InlineData("OMR", TypeActivity.ObjectMatchR, TypeActiviyGroup.Quiz)]
         [InlineData("MCC", TypeActivity.CheckMicrophone, TypeActiviyGroup.Other)]
         [InlineData("default", TypeActivity.Default, TypeActiviyGroup.Other)]

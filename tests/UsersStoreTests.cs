@@ -49,6 +49,7 @@ namespace SpeechCourse.Tests
             Assert.Equal("7", user.vpAge);
             Assert.Equal("42", user.vpIdnumber);
             Assert.Equal("NO", user.vpCountry);
+            Assert.Equal("3", user.vpLevelcode);
             Assert.Equal(new[] { "c1:RM-Demo:SyncFromDB", "c2:RM-Practice:NotSync" },
                          user.vpCohorts.Select(c => c.IdNumber + ":" + c.name + ":" + c.state).OrderBy(x => x));
 

@@ -307,8 +307,8 @@ namespace Moodle
             if (deserializedObject.ContainsKey("recording_time_out"))
                 param.recordingTimeOut = deserializedObject["recording_time_out"].ToString();
 
-            if (deserializedObject.ContainsKey("recoring_time_limit"))
-                param.recordingTimeLimit = deserializedObject["recoring_time_limit"].ToString();
+            if (deserializedObject.ContainsKey("recording_time_limit"))
+                param.recordingTimeLimit = deserializedObject["recording_time_limit"].ToString();
 
             if (deserializedObject.ContainsKey("number_of_recording_attempts"))
                 param.numberOfRecordingAttempts = deserializedObject["number_of_recording_attempts"].ToString();
@@ -384,6 +384,9 @@ namespace Moodle
 
             if (deserializedObject.ContainsKey("target_type"))
                 param.targetType = deserializedObject["target_type"].ToString();
+
+            if (deserializedObject.ContainsKey("score_coefficient"))
+                param.scoreCoefficient = deserializedObject["score_coefficient"].ToString();
 
             if (deserializedObject.ContainsKey("layout"))
                 param.layoutVariant = deserializedObject["layout"].ToString();

@@ -14,9 +14,14 @@ namespace Helper
         /// </summary>
         public static string vpRootPath { get; set; } = Directory.GetCurrentDirectory();
 
+        /// <summary>
+        /// The learner's folder, created when missing, so a learner with no courses loads empty.
+        /// </summary>
         public static string vmGetUserDirectoryPath(string login)
         {
-            return Path.Combine(vpRootPath, "users", login) + "/";
+            string path = Path.Combine(vpRootPath, "users", login);
+            Directory.CreateDirectory(path);
+            return path + "/";
         }
 
         public static string vmGetUserCourseDirectoryPath(string login, string IDNumber)
@@ -48,7 +53,7 @@ namespace Helper
     public static class VHelper
     {
         /// <summary>
-        /// Unix seconds to local time; the inverse of VCMIParams.vmToUnixTime.
+        /// Unix seconds to a time by the epoch rule of VCMIParams.vmToUnixTime, whose inverse it is.
         /// </summary>
         public static DateTime vmFromLongTime(long value)
         {

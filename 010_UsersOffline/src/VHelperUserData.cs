@@ -104,7 +104,7 @@ namespace UsersOffline
                 var lvNewCourse = new VCourse();
                 lvNewCourse.vpAttempts = new List<VCourseOneAttempt>();
 
-                foreach (var lvSCODirInfo in lvAttemptDirs)
+                foreach (var lvSCODirInfo in lvAttemptDirs.OrderBy(x => long.Parse(x.Name)))
                 {
                     string lvStr = string.Empty;
 
@@ -319,6 +319,7 @@ namespace UsersOffline
                         lvUser.vpIdnumber = reader["id_number"] != null ? ((object)reader["id_number"]).ToString() : null;
                         lvUser.vpCountry = (String)reader["Country"];
                         lvUser.vpSalt = (String)reader["Salt"];
+                        lvUser.vpLevelcode = (String)reader["difficulty_level"];
                 }
 
                 reader.Close();

@@ -403,8 +403,13 @@ namespace UsersOffline
 						lvMoodleSco.vmParseParamsSCO();
 					} else
 					{
-						// The new activity is added with none of the server's fields set.
 						VMoodleSco newSco = new VMoodleSco();
+						newSco.paramStr = sco.parameters;
+						newSco.propertiesStr = sco.properties;
+						newSco.name = sco.name;
+						newSco.id = sco.id;
+						newSco.idnumber = sco.idnumber;
+						newSco.vmParseParamsSCO();
 						vmGetLastAttempt().vpUserCourse.vpMoodleCourse.scos.Add(newSco);
 					}
 				}
