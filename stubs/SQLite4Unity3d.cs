@@ -10,7 +10,6 @@ namespace SQLite4Unity3d
     [Flags]
     public enum SQLiteOpenFlags
     {
-        ReadOnly = 1,
         ReadWrite = 2,
         Create = 4
     }

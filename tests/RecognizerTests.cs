@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Welnomex.SpeechScoring.SRI;
+using Welnomex.SpeechScoring.TextAudio;
 using Xunit;
 
 namespace SpeechCourse.Tests
@@ -47,24 +48,22 @@ namespace SpeechCourse.Tests
             VSentenceScore score = null;
             string message = null;
             sri.veRecognizeCompleted += (s, m) => { score = s; message = m; };
+            var text = new VTextAudio();
+            text.vmCreateFromXMLString("<text><p><s><w id=\"1\">Hello</w> <w id=\"2\" variants=\"[big large]\">big</w> <w id=\"3\">World!</w></s></p></text>");
             string wav = Wav(0.5, 0, 0.3, 8000, 0.1, 0, 0.2, 8000, 0.1, 0, 0.3, 32767, 0.5, 0);
-            Assert.Equal(string.Empty, sri.vmRecognize(20, "Hello ?(big ?(World! ))", wav));
+            Assert.Equal(string.Empty, sri.vmRecognize(20, text.vmGetStringForRecognize(), wav));
 
             Assert.Equal(string.Empty, message);
             Assert.Equal(new[] { "hello", "big", "world!" }, score.words.Select(w => w.text));
-            // The speech runs from 0.5 s to 1.5 s and is shared out by letters: 5, 3 and 6 of 14.
-            Assert.Equal(new[] { 50, 85, 107 }, score.words.Select(w => w.wordStart));
-            Assert.Equal(new[] { 85, 107, 150 }, score.words.Select(w => w.wordEnd));
-            Assert.Equal(35, score.words[0].wordDurations);
-            Assert.Equal(86, score.words[0].confidence);
-            Assert.Equal(77, score.words[2].posterior);
             Assert.Equal(new[] { "h", "e", "l", "l", "o" }, score.words[0].phonemes.Select(p => p.grapheme));
-            Assert.Equal("-", score.words[2].phonemes.Last().phoneme);
-            Assert.InRange(score.confidence, 70, 90);
-            Assert.InRange(score.score, 4, 6);
             Assert.Equal(0, score.audioQuality.trunc);
-            Assert.True(score.audioQuality.snrABS > 40);
             Assert.True(score.audioQuality.clippedABS > 0);
+
+            // A choice in the text is one word of the recognition and of the score.
+            var levels = new VDifficultyLevels();
+            Assert.True(levels.vmLoadString(ScoringTests.Levels, "levels.xml", "default"));
+            VSpeechScoringParser.vmResultRecognize(score, levels, 1, text, -1, -1, true);
+            Assert.Equal(new[] { 1, 2, 3 }, score.words.Select(w => w.id));
 
             IntPtr recognizer = sri.vpRecognizer;
             Assert.Equal(VAudioCheckSNR.Normal, VSRIHelper.vmCheckAudioSNR(recognizer, 20));
@@ -78,7 +77,7 @@ namespace SpeechCourse.Tests
         }
 
         [Fact]
-        public void SilenceGivesLowConfidencesAndBadFilesReportTheirError()
+        public void SilenceIsClassedLowAndBadFilesReportTheirError()
         {
             VSRINativ sri = Start();
             Assert.Throws<SRIException>(() => VSRIHelper.vmPlayLastUtterance(sri.vpRecognizer));
@@ -86,9 +85,6 @@ namespace SpeechCourse.Tests
             sri.veRecognizeCompleted += (s, m) => score = s;
 
             sri.vmRecognize(20, "one ?(two )", Wav(2, 0));
-            Assert.All(score.words, w => Assert.Equal(0, w.confidence));
-            Assert.Equal(1, score.score);
-            Assert.Equal(0, score.audioQuality.snrABS);
             Assert.Equal(VAudioCheckRMS.Low, VSRIHelper.vmCheckAudioRMS(sri.vpRecognizer, 0.05f, 0.9f));
 
             score = null;

@@ -201,6 +201,15 @@ namespace SpeechCourse.Tests
         }
 
         [Fact]
+        public void WordWithBlankVariantsIsNotScored()
+        {
+            VTextAudio text = LoadText("<text><p><s><w id=\"1\">Birds</w> <w id=\"2\" variants=\" \">um</w> <w id=\"3\">sing</w></s></p></text>");
+            var score = new VSentenceScore { confidence = 80, score = 5, words = new List<VWordScore> { W("birds", 80, 70, 0, 10), W("sing", 80, 70, 10, 20) } };
+            VSpeechScoringParser.vmResultRecognize(score, LoadLevels(), 1, text, -1, -1, true);
+            Assert.Equal(new[] { "1:0", "3:0" }, score.words.Select(w => w.id + ":" + w.state));
+        }
+
+        [Fact]
         public void RangeLimitsTheWordsScored()
         {
             VSentenceScore score = new VSentenceScore { confidence = 80, score = 5, words = new List<VWordScore> { W("run", 80, 70, 0, 10), W("'away.", 80, 70, 10, 20) } };

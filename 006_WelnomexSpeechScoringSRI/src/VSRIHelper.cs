@@ -15,6 +15,8 @@ namespace Welnomex.SpeechScoring.SRI
         /// path.
         /// </summary>
         private const string cRecognizerDllPath = "rcapi";
+        public const string cEduSpeakFolder = @"\sri_nativ_lib";
+        public const string cLogFolder = @"\log";
 
         /// <summary>
         /// Code pages 1251 and 1252, used for the command line, grammar and results, need this
@@ -24,8 +26,6 @@ namespace Welnomex.SpeechScoring.SRI
         {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
-        public const string cEduSpeakFolder = @"\sri_nativ_lib";
-        public const string cLogFolder = @"\log";
 
         #region definition of dll imports
         

@@ -959,6 +959,11 @@ namespace Welnomex.SpeechScoring.SRI
                 {
                     continue;
                 }
+                // As in the recognizer grammar, a word whose variants are blank is not spoken.
+                if (node.Attributes["variants"] != null && node.Attributes["variants"].Value.Trim(' ').Length == 0)
+                {
+                    continue;
+                }
 
                 VContentElement element = new VContentElement();
                 element.id = Convert.ToInt32(node.Attributes["id"].Value);

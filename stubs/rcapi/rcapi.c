@@ -374,10 +374,17 @@ intptr_t RCRegisterCallbackPublicWrapper(recognizer *rc, int event, rc_callback 
     return ST_OK;
 }
 
-/* Keeps the grammar's words: its tokens without the ( ) ? [ ] marks, lower-cased (code page 1252). */
+/*
+ * Keeps the grammar's words: its tokens without the ( ) ? [ ] marks, lower-cased (code page 1252).
+ * A choice [...] is recognized as its first alternative, a word or a (...) group; the rest are
+ * dropped.
+ */
 intptr_t RCSetupDynamicGrammarForSentencePublicWrapper(recognizer *rc, const char *label, const char *gsl)
 {
     size_t i, n = 0;
+    /* depth: open ( and [; choice[d]: the one opened at depth d is [; begun[d]: its first
+     * alternative has begun; drop: depth of the choice whose later alternatives are skipped. */
+    int depth = 0, drop = 0, choice[64], begun[64];
     (void)label;
     if (!rc)
         return ST_NOT_INITIALIZED;
@@ -385,6 +392,27 @@ intptr_t RCSetupDynamicGrammarForSentencePublicWrapper(recognizer *rc, const cha
     rc->grammar = malloc(strlen(gsl) + 1);
     for (i = 0; gsl[i]; i++) {
         unsigned char c = (unsigned char)gsl[i];
+        int in_choice = depth > 0 && choice[depth];
+        if ((c == '(' || c == '[') && depth < 63) {
+            if (in_choice)
+                begun[depth] = 1;
+            depth++;
+            choice[depth] = c == '[';
+            begun[depth] = 0;
+        } else if ((c == ')' || c == ']') && depth > 0) {
+            depth--;
+            if (drop > depth)
+                drop = 0;
+            else if (!drop && depth > 0 && choice[depth] && begun[depth])
+                drop = depth;
+        } else if (c == ' ') {
+            if (!drop && in_choice && begun[depth])
+                drop = depth;
+        } else if (in_choice) {
+            begun[depth] = 1;
+        }
+        if (drop)
+            continue;
         if (strchr("()?[]", c))
             c = ' ';
         else if ((c >= 'A' && c <= 'Z') || (c >= 0xC0 && c <= 0xDE && c != 0xD7))
