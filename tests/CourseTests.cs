@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("Offline store")]
     public class CourseTests
     {
         [Fact]

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("SQLite connections")]
     public class DictionaryTests
     {
         private static VWord Word(string id, string display, byte[] audio)

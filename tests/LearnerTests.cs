@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("Offline store")]
     public class LearnerTests
     {
         private static Dictionary<string, object> Reply(string json)

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("SQLite connections")]
     public class LogTests
     {
         private static string LogFile

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("Scoring")]
     public class RecognizerTests
     {
         /// <summary>A 16 kHz mono WAV: a 440 Hz tone for each (seconds, amplitude) pair, silence between.</summary>

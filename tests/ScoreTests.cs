@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("Offline store")]
     public class ScoreTests
     {
         private static VActivitiesScoreJSON Score(long attempt, long id, int? score, string status)

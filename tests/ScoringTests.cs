@@ -7,6 +7,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("Scoring")]
     public class ScoringTests
     {
         public const string Levels = @"<Models>

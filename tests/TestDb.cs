@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using HelperSQLite;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SpeechCourse.Tests
 {
+    // Test classes run in parallel; those that share a static of the library (the current SQLite
+    // connection and the log, the store's root, the scoring parser's last result) share a collection.
+
     /// <summary>A fresh database file under a temporary folder, registered under its own name.</summary>
     public static class TestDb
     {

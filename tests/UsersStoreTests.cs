@@ -7,6 +7,7 @@ using Xunit;
 
 namespace SpeechCourse.Tests
 {
+    [Collection("SQLite connections")]
     public class UsersStoreTests
     {
         private static VUser NewUser()
