@@ -64,5 +64,40 @@ namespace SpeechCourse.Tests
                 Assert.False(reader.Read());
             }
         }
+
+        [Fact]
+        public void StepErrorsThrowAndReleaseTheStatement()
+        {
+            string db = TestDb.Create();
+            VHelperSQLite.vmExecuteNonQuery("CREATE TABLE n (v INTEGER)", db);
+            VHelperSQLite.vmExecuteNonQuery("INSERT INTO n (v) VALUES (1), (-9223372036854775808)", db);
+            using (VHelperSQLite.VDataReader reader = VHelperSQLite.vmExecuteQuery("SELECT abs(v) FROM n ORDER BY rowid", db))
+            {
+                Assert.True(reader.Read());
+                Assert.Throws<SQLite4Unity3d.SQLiteException>(() => reader.Read());
+                Assert.True(reader.IsClosed);
+            }
+
+            // A constraint error, or a database that another connection locked after the
+            // schema was read, gives no reader.
+            VHelperSQLite.VDBConnection reading = VHelperSQLite.vmGetConnection(db);
+            string other = db + "-other";
+            VHelperSQLite.vmConnect(other, reading.vpFileName);
+            VHelperSQLite.VDBConnection locking = VHelperSQLite.vmGetConnection(other);
+            reading.vmBegin();
+            locking.vmBegin();
+            try
+            {
+                Assert.Null(VHelperSQLite.vmExecuteQuery("INSERT INTO n (rowid, v) VALUES (1, 2)", db));
+                VHelperSQLite.vmExecuteNonQuery("BEGIN EXCLUSIVE", other);
+                Assert.Null(VHelperSQLite.vmExecuteQuery("SELECT v FROM n", db));
+                VHelperSQLite.vmExecuteNonQuery("COMMIT", other);
+            }
+            finally
+            {
+                locking.vmEnd();
+                reading.vmEnd();
+            }
+        }
     }
 }

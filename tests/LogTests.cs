@@ -64,8 +64,8 @@ namespace SpeechCourse.Tests
             {
                 Assert.Equal(-1L, VHelperSQLite.vmInsert("missing_table", columns, null, db));
                 Assert.Null(VHelperSQLite.vmExecuteQuery("SELECT * FROM missing_query", db));
-                Assert.Equal(0, VHelperSQLite.vmExecuteNonQuery("DELETE FROM missing_delete", db));
-                Assert.Equal(0, VHelperSQLite.vmExecuteNonQuery("DELETE FROM t", "unknown"));
+                Assert.Equal(-1, VHelperSQLite.vmExecuteNonQuery("DELETE FROM missing_delete", db));
+                Assert.Equal(-1, VHelperSQLite.vmExecuteNonQuery("DELETE FROM t", "unknown"));
             });
 
             string log = LogText();

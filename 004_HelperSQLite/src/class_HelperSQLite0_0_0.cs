@@ -143,7 +143,7 @@ namespace HelperSQLite {
 				var _ret = SQLite3.Step (Stmt);
 				if (_ret != SQLite3.Result.Row) {
 					// If the query returned no rows, HasRows becomes false and the first Read
-					// returns false.
+					// returns false. Any other result throws.
 					if (_ret==SQLite3.Result.Done) IsFirstRead = 1;
 					ReadCheckResult (_ret);
 				}
@@ -225,8 +225,8 @@ namespace HelperSQLite {
 					return true;
 				}
 				else {
-					// Done ends the set quietly. Error results are handed to ReadCheckResult, and
-					// the reader is then marked finished either way.
+					// Done ends the set quietly. Any other result is handed to ReadCheckResult,
+					// which throws.
 					if (_ret != SQLite3.Result.Done) ReadCheckResult (_ret);
 					IsFirstRead = 1;
 					return false;
@@ -237,17 +237,25 @@ namespace HelperSQLite {
 			private void ReadCheckResult(SQLite3.Result _ret)
 			{
 
-				// The statement is finalized before the message is read. The message comes from
-				// the database handle, not from the statement.
+				// The statement is finalized and cleared, so Close does not finalize it again,
+				// before the message is read. The message comes from the database handle, not from
+				// the statement. Every result other than Row and Done throws.
 				if (_ret == SQLite3.Result.Error) {
 					SQLite3.Finalize (Stmt);
+					Stmt = IntPtr.Zero;
 					string errMessage = SQLite3.GetErrmsg (Db);
 					throw SQLiteException.New (_ret, errMessage);
 				} else if (_ret == SQLite3.Result.Constraint) {
 					SQLite3.Finalize (Stmt);
+					Stmt = IntPtr.Zero;
 					if (SQLite3.ExtendedErrCode (Db) == SQLite3.ExtendedResult.ConstraintNotNull) {
 						throw NotNullConstraintViolationException.New (_ret, SQLite3.GetErrmsg (Db));
 					}
+					throw SQLiteException.New (_ret, SQLite3.GetErrmsg (Db));
+				} else if (_ret != SQLite3.Result.Done) {
+					SQLite3.Finalize (Stmt);
+					Stmt = IntPtr.Zero;
+					throw SQLiteException.New (_ret, SQLite3.GetErrmsg (Db));
 				}
 			}
 
@@ -596,10 +604,10 @@ namespace HelperSQLite {
         public static int vmExecuteNonQuery(string aSQL) { return vmExecuteNonQuery(aSQL, (string)null, true);  }
         public static int vmExecuteNonQuery(string aSQL, string aConnectionName) { return vmExecuteNonQuery(aSQL, aConnectionName, true);  }
         /// <summary>
-        /// Returns 0 when the connection cannot be found or execution fails.
+        /// Returns -1 when the connection cannot be found or execution fails.
         /// </summary>
         public static int vmExecuteNonQuery(string aSQL, string aConnectionName, bool doCreateNewCommand) {
-            int lvResult = 0;
+            int lvResult = -1;
             VDBConnection lvDBConnection = null;
             try {
                 lvDBConnection = VHelperSQLite.vmGetConnection(aConnectionName);
@@ -615,10 +623,10 @@ namespace HelperSQLite {
         }
         /// <summary>
         /// Opens the connection only for the duration of this statement, unless an outer vmBegin is
-        /// already holding it open.
+        /// already holding it open. Returns -1 when execution fails.
         /// </summary>
         public static int vmExecuteNonQuery(string aSQL, VDBConnection aConnection, bool doCreateNewCommand, params object[] aArgs) {
-            int lvResult = 0;
+            int lvResult = -1;
             try {
                 if (aConnection == null) throw new ExceptionDBConnectionMissing(String.Format("Connection is null!"));
                 aConnection.vmBegin();

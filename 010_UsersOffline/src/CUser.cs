@@ -182,9 +182,9 @@ namespace UsersOffline
                 rowsAffectedCourse = VHelperSQLite.vmExecuteNonQuery(SqlCourse.ToString(), VHelperSQLite.vpDbConnection, true, ArgsCourse.ToArray());
                 rowsAffectedEnrol = VHelperSQLite.vmExecuteNonQuery(SqlUsersEnrols.ToString(), VHelperSQLite.vpDbConnection, true, ArgsUsersEnrols.ToArray());
 
-                if (rowsAffectedCourse == 0)
+                if (rowsAffectedCourse <= 0)
                     throw new Exception(string.Format(@"ERROR: No rows were affected. Table:Course. SQL[{0}]", SqlCourse));
-                if (rowsAffectedEnrol == 0)
+                if (rowsAffectedEnrol <= 0)
                     throw new Exception(string.Format(@"ERROR: No rows were affected. Table:Enrol. SQL[{0}]", SqlUsersEnrols));
 
             }
