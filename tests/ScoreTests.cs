@@ -109,13 +109,16 @@ namespace SpeechCourse.Tests
             {
                 activity("70", "40", "passed"),
                 activity("55", "45", "failed"),
-                new VScoresActivityAPI { vpScoId = 99, vpParams = new List<VScoresActivityParameter>() }
+                new VScoresActivityAPI { vpScoId = 99, vpParams = new List<VScoresActivityParameter>() },
+                // An activity with a score that is not a number is skipped, and the next is merged.
+                activity("n/a", "90", "completed"),
+                activity("80", "46", "incomplete")
             } });
 
             VCMIParams cmi = course.scos[0].cmiParam;
-            Assert.Equal(70, cmi.Core_score_raw);
-            Assert.Equal(45, cmi.Vms_absolute_score);
-            Assert.Equal("failed", cmi.Core_lesson_status);
+            Assert.Equal(80, cmi.Core_score_raw);
+            Assert.Equal(46, cmi.Vms_absolute_score);
+            Assert.Equal("incomplete", cmi.Core_lesson_status);
             Assert.Null(course.scos[1].cmiParam);
         }
 

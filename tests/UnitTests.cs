@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
 using Moodle;
 using Newtonsoft.Json.Linq;
 using Pathfinding.Serialization.JsonFx;
@@ -30,6 +34,30 @@ namespace SpeechCourse.Tests
 
             VCMIParams cmi = sco.vmGetOrCreateCMIParams();
             Assert.Same(cmi, sco.vmGetOrCreateCMIParams());
+        }
+
+        private static T XmlRoundTrip<T>(T value)
+        {
+            var serializer = new XmlSerializer(typeof(T));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, value);
+            return (T)serializer.Deserialize(new StringReader(writer.ToString()));
+        }
+
+        [Fact]
+        public void CourseAndParameterListSaveAndLoadAsXml()
+        {
+            VMoodleCourse course = XmlRoundTrip(new VMoodleCourse
+            {
+                IDNumber = "C1", parameters = new Dictionary<string, object> { { "level", 2 } },
+                scos = new List<VMoodleSco> { new VMoodleSco { id = 10, paramStr = "{}" } }
+            });
+            Assert.Equal("C1", course.IDNumber);
+            Assert.Equal(10, course.scos.Single().id);
+
+            VMoodleParam param = XmlRoundTrip(new VMoodleParamList { elements = new[] { new VMoodleParam("s10", "level", "2") } }).elements.Single();
+            Assert.Equal("s10 level 2", param.sco + " " + param.key + " " + param.value);
+            Assert.Null(param.timeModified);
         }
 
         [Theory]

@@ -108,6 +108,7 @@ namespace DictionarySQLite
                                 dr.IsDBNull(3) ? string.Empty : (String)dr["syllables"],
                                dr.IsDBNull(4)? string.Empty: (String)dr["transcription"]
                                );
+                    vWord.vpProcessed = !dr.IsDBNull(2) && dr.GetBoolean(2);
                 }
 
             }

@@ -50,8 +50,8 @@ namespace DictionarySQLite
     {
         public String vpDisplay;
         /// <summary>
-        /// Never set by the constructor, so a new entry always stores false, and re-saving a word
-        /// replaces a stored true with false.
+        /// Never set by the constructor, so a new entry stores false unless it is set. A word read
+        /// back by VDictionary.vmGetWord carries its stored value.
         /// </summary>
         public bool vpProcessed;
         public String vpSyllables;

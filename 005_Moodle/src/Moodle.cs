@@ -51,6 +51,11 @@ namespace Moodle
         [XmlElement("TimeModified")]
         public long? timeModified { get; set; }
 
+        /// <summary>
+        /// For the XML serializer, which needs a parameterless constructor.
+        /// </summary>
+        public VMoodleParam() { }
+
         public VMoodleParam(string sco, string key, string value)
         {
             this.key = key;
@@ -85,8 +90,10 @@ namespace Moodle
         public List<VCohort> cohorts;
 
         /// <summary>
-        /// Properties with no XmlElement attribute are serialized under their member names.
+        /// Properties with no XmlElement attribute are serialized under their member names. The XML
+        /// serializer cannot write a dictionary, so this one is left out of the XML.
         /// </summary>
+        [XmlIgnore]
         public Dictionary<string, object> parameters { get; set; }
         public int? quizScore { get; set; }
         public int? readScore { get; set; }
@@ -172,12 +179,11 @@ namespace Moodle
                 return;
 
             string lvCourseRawScore = cmi.vpCourseScore;
-            // A non-numeric score makes int.Parse throw. The empty catch below then ends the whole
-            // pass, so activities after that one are not merged. Changes already made to earlier
-            // units stay in place.
-            try
+            // A non-numeric score makes int.Parse throw. The catch below logs it and skips the
+            // rest of that activity only, so later activities are still merged.
+            foreach (var lvScoresActivity in cmi.vpActivities)
             {
-                foreach (var lvScoresActivity in cmi.vpActivities)
+                try
                 {
                     // An activity without parameters has nothing to merge.
                     if (lvScoresActivity.vpParams == null)
@@ -221,8 +227,11 @@ namespace Moodle
                             lvCourseSco.cmiParam.Core_lesson_status = lvCoreLessonStatus.value;
                     }
                 }
+                catch (Exception exc)
+                {
+                    VLog.vmLogError(string.Format("ERROR: vmUpdateCMIParameters : SCO {0} : {1}.", lvScoresActivity.vpScoId, exc.Message));
+                }
             }
-            catch { }
         }
     }
 

@@ -111,13 +111,14 @@ namespace UsersOffline
                     try
                     {
                         // Each attempt subfolder holds its own structure.json; an unreadable file
-                        // skips only that attempt and records the folder in the error log.
+                        // skips only that attempt and logs the folder as an error.
                         var lvStructPath = string.Format("{0}/{1}", lvSCODirInfo.FullName, @"structure.json");
                         lvStr = File.ReadAllText(lvStructPath);
                     }
                     catch (Exception exc)
                     {
                         errLog.Add(string.Format("Error. User:{0}, IDNumber:{1}, SCO:{2}", user.vpName, lvCourseUserPath, lvSCODirInfo.Name));
+                        VLog.vmLogError(string.Format("{0}. {1}", errLog[errLog.Count - 1], exc.Message));
                         continue;
                     }
 
