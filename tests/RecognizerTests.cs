@@ -93,6 +93,12 @@ namespace SpeechCourse.Tests
             Assert.Equal(">> 3: failed to recognize file", sri.vmRecognize(20, "one", missing));
             Assert.Null(score);
             VSRIHelper.vmClose(sri.vpRecognizer);
+
+            // A failed vector count is reported before any vector is read.
+            var debug = new VSRINativ();
+            debug.vmInitSRI(null, true);
+            Assert.Equal(">> 18: failed to get scoring vectors size",
+                Assert.Throws<SRIException>(() => VSRIHelper.vmGetScoringVectors(debug.vpRecognizer, out _, out _, out _)).Message);
         }
     }
 }

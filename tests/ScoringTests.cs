@@ -191,10 +191,17 @@ namespace SpeechCourse.Tests
         [InlineData("a [b c]", "a c", 2, 0)]
         [InlineData("?x y", "y", 1, 0)]
         [InlineData("(a b) c", "a b c", 3, 0)]
+        // An optional word whose first letter comes again inside it ends at the next space.
+        [InlineData("?that is", "is", 1, 0)]
+        // An optional group that is not said takes no recognised word.
+        [InlineData("?(um)", "", 0, 0)]
+        // A recognised word that matches no variant, or only begins like one, is a mismatch.
+        [InlineData("[dog cat]", "cow", 1, 3)]
+        [InlineData("[dog cat]", "cats", 1, 3)]
         public void VariantSyntaxMatchesEveryForm(string variants, string spoken, int count, int state)
         {
             VTextAudio text = LoadText("<text><p><s><w id=\"1\" variants=\"" + variants + "\">Word</w> <w id=\"2\">end</w></s></p></text>");
-            var score = new VSentenceScore { confidence = 80, score = 5, words = spoken.Split(' ').Select(x => W(x, 80, 70, 0, 10)).ToList() };
+            var score = new VSentenceScore { confidence = 80, score = 5, words = spoken.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => W(x, 80, 70, 0, 10)).ToList() };
             score.words.Add(W("end", 80, 70, 10, 20));
             VSpeechScoringParser.vmResultRecognize(score, LoadLevels(), 1, text, -1, -1, true);
             Assert.Equal(count, score.words.Count(w => w.id == 1 && w.state == state));

@@ -47,6 +47,10 @@ namespace SpeechCourse.Tests
             Assert.Equal("verdana", text.vpFontName);
             Assert.Equal("Tom speaks", text.vpTextPages[0].vpDescription);
             Assert.Equal(Load().vmGetString(VTypeString.TMP), text.vmGetString(VTypeString.TMP));
+
+            // Words may also sit directly in a paragraph.
+            text.vmCreateFromXMLString("<text><p><w id=\"1\" start_audio=\"10\">Hello</w><w id=\"2\">world.</w></p></text>");
+            Assert.Equal("<link=\"1\">Hello </link><link=\"2\">world. </link>", text.vmGetString(VTypeString.TMP));
         }
 
         [Fact]

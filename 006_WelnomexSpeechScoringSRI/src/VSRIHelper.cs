@@ -164,8 +164,9 @@ namespace Welnomex.SpeechScoring.SRI
             Marshal.Copy(decode, 0, commandLinePtr, decode.Length);
             Marshal.WriteByte(commandLinePtr, decode.Length, 0);
 
-            // The command-line buffer is not freed after this call.
+            // The command-line buffer is freed once the call has read it.
             IntPtr recClient = RCInitializeCommandLine(commandLinePtr, ref status);
+            Marshal.FreeHGlobal(commandLinePtr);
             // Throws if initialization failed, so callers never receive a handle paired with a
             // non-zero status.
             vmProcessStatus("intialize", status);
@@ -296,11 +297,12 @@ namespace Welnomex.SpeechScoring.SRI
                 vmProcessStatus("get number of phones in sentence", intPtrStatus);
             }
 
-            // Unlike the phoneme count, the grapheme count's status is never checked.
+            // The grapheme count's status is checked before the count is read.
             int numberOfElements2 = 0;
             using (VIntPtr vIntPtrNumberOfElements = new VIntPtr(buffSize))
             {
                 intPtrStatus = RCGetNumGraphemesInSentence(recognizer, vIntPtrNumberOfElements);
+                vmProcessStatus("get number of graphemes in sentence", intPtrStatus);
                 numberOfElements2 = vIntPtrNumberOfElements != IntPtr.Zero ? Marshal.ReadInt32(vIntPtrNumberOfElements) : 0;
             }
             // Arrays are sized to the larger of the two counts, e.g. 5 phonemes and 7 graphemes
@@ -351,9 +353,10 @@ namespace Welnomex.SpeechScoring.SRI
             IntPtr intPtrStatus;
             using (VIntPtr vIntPtrNumberOfElements = new VIntPtr(buffSize))
             {
-                // This status is never passed to vmProcessStatus; a failure leaves whatever the
-                // buffer held as the count.
+                // The status is checked before the count is read, so a failure never turns what
+                // the buffer held into a count.
                 intPtrStatus = RCScoringGetVectorsSize(recognizer, vIntPtrNumberOfElements);
+                vmProcessStatus("get scoring vectors size", intPtrStatus);
                 numberOfElements = vIntPtrNumberOfElements != IntPtr.Zero ? Marshal.ReadInt32(vIntPtrNumberOfElements) : 0;
             }
             // With a count of zero the out arrays are empty and the loop below does not run.

@@ -514,7 +514,9 @@ namespace Welnomex.SpeechScoring.TextAudio {
                         firstParagraph = false;
                     }
 
-                    foreach(XmlNode node in childnode.ChildNodes) {
+                    // A word placed directly in a paragraph, as in the layout shown on
+                    // vmCreateFromXMLString(description, xml), is a sentence of that one word.
+                    foreach(XmlNode node in childnode.Name == "w" ? new XmlNode[] { childnode } : (System.Collections.IEnumerable)childnode.ChildNodes) {
 
                         // Page breaks are read and then ignored.
                         if(node.Name == "pb") {

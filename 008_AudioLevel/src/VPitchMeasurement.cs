@@ -127,7 +127,8 @@ namespace AudioLevel
                 FramesBuffer[i + cFrameSize] = input[i];
             }
 
-            vmLowPass2000(FramesBuffer, ref LP2000Frame, ref x11, ref y11);
+            // The filter takes the current frame, the second half of the window.
+            vmLowPass2000(new ArraySegment<double>(FramesBuffer, cFrameSize, cFrameSize).ToArray(), ref LP2000Frame, ref x11, ref y11);
 
             for (i = 0; i < cFrameSize; i++)
             {

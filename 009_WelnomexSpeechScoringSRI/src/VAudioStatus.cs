@@ -58,9 +58,9 @@ namespace Welnomex.SpeechScoring.SRI
     public enum VEnumAudioSNR
     {
         /// <summary>
-        /// High noise
+        /// Invalid SNR
         /// </summary>
-        [XmlEnum("-1"), Description("High noise")]
+        [XmlEnum("-1"), Description("Invalid SNR")]
         Invalid = -1,
         /// <summary>
         /// Normal has an empty description, so any display text looked up for it comes back blank.

@@ -1032,9 +1032,16 @@ namespace Welnomex.SpeechScoring.SRI
                 // several recognised words.
                 if (text.Contains(' ') || text.Contains('(') || text.Contains('['))
                 {
-                    // text becomes null when no variant matches the recognised words, and the
-                    // Split below would then throw.
                     text = vmGetRecognizedVariant(wordScores, index, text);
+                    // When no variant matches the recognised words, the slot is a mismatch, as for
+                    // a plain word below.
+                    if (text == null)
+                    {
+                        score.words[index].id = contentElem.id;
+                        score.words[index].state = cWordMismatch;
+                        ++index;
+                        continue;
+                    }
                     var parseWords = new List<VWordScore>();
                     foreach (string element in text.Split(' '))
                     {
@@ -1058,8 +1065,8 @@ namespace Welnomex.SpeechScoring.SRI
                     }
 
                     // Every word of a multi-word variant gets the worst state of its parts, since
-                    // the states rise from correct to misread. Max throws if no piece matched.
-                    var outerStateForword = parseWords.Max(x => x.state);
+                    // the states rise from correct to misread. An empty variant matches no piece.
+                    var outerStateForword = parseWords.Select(x => x.state).DefaultIfEmpty(cWordCorrect).Max();
                     foreach (var word in parseWords)
                     {
                         word.state = outerStateForword;
@@ -1097,7 +1104,7 @@ namespace Welnomex.SpeechScoring.SRI
 
         /// <summary>
         /// Joins the recognised words from position onward and returns the longest expanded variant
-        /// that the joined text begins with, or null if none does.
+        /// that the joined text begins with, in whole words, or null if none does.
         /// </summary>
         private static string vmGetRecognizedVariant(VWordScore[] words, int position, string text)
         { 
@@ -1111,7 +1118,8 @@ namespace Welnomex.SpeechScoring.SRI
                 vmGetVariations(text)
                 .OrderByDescending(x => x.Length);
             foreach (var variant in variants)
-                if (wordsStr.StartsWith(variant))
+                // A variant ends at a word's end, so "cat" does not match "cats".
+                if (wordsStr.StartsWith(variant) && (variant.Length == 0 || wordsStr.Length == variant.Length || wordsStr[variant.Length] == ' '))
                     return variant;
             
             return null;
@@ -1328,9 +1336,10 @@ namespace Welnomex.SpeechScoring.SRI
                 case '[':
                     return vmGetBlockEnd(text, start, '[', ']');
                 default:
-                    // For '?' and any other character, the block ends at the next space after
-                    // start, because the '?' pushed at start is popped by the first space.
-                    return vmGetBlockEnd(text, start, symbol, ' ');
+                    // For a word after '?' and any other character, the block ends at the next
+                    // space after start, or at the last index of text.
+                    int space = text.IndexOf(' ', start);
+                    return space == -1 ? text.Length - 1 : space;
             }
         }
 
