@@ -237,8 +237,8 @@ namespace HelperSQLite {
 			private void ReadCheckResult(SQLite3.Result _ret)
 			{
 
-				// The statement is finalized and cleared, so Close does not finalize it again,
-				// before the message is read. The message comes from the database handle, not from
+				// The statement is finalized before the message is read, and cleared so that Close
+				// does not finalize it again. The message comes from the database handle, not from
 				// the statement. Every result other than Row and Done throws.
 				if (_ret == SQLite3.Result.Error) {
 					SQLite3.Finalize (Stmt);

@@ -1065,7 +1065,8 @@ namespace Welnomex.SpeechScoring.SRI
                     }
 
                     // Every word of a multi-word variant gets the worst state of its parts, since
-                    // the states rise from correct to misread. An empty variant matches no piece.
+                    // the states rise from correct to misread. An optional group that is not said
+                    // gives an empty variant, which matches no piece.
                     var outerStateForword = parseWords.Select(x => x.state).DefaultIfEmpty(cWordCorrect).Max();
                     foreach (var word in parseWords)
                     {
