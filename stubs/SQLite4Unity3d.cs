@@ -1,6 +1,6 @@
-// Stand-in for the SQLite4Unity3d binding that part 004 was written against. It keeps only the
-// members that part calls and talks to the native SQLite library (e_sqlite3) that NuGet's
-// SQLitePCLRaw.lib.e_sqlite3 package ships.
+// Stand-in for the SQLite4Unity3d binding that HelperSQLite/VHelperSQLite.cs was written
+// against. It keeps only the members that file calls and talks to the native SQLite library
+// (e_sqlite3) that NuGet's SQLitePCLRaw.lib.e_sqlite3 package ships.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native speech recognition engine "rcapi" that part 006 (VSRIHelper.cs) calls
+ * Stand-in for the native speech recognition engine "rcapi" that VSRIHelper.cs calls
  * through P/Invoke. No engine is rebuilt here: this plain library keeps the parameters it is
  * given, takes the words of the dynamic grammar and, for a 16-bit PCM WAV, tells speech frames
  * from the noise floor by energy and spreads those words over the speech. The result is served
