@@ -9,16 +9,16 @@ namespace Moodle
     /// </summary>
     public class VCMIParamsAPI
     {
-        private string vpVpIDNumber;
-        private string vpVpCourseScore;
-        private VScoresActivityAPI[] vpVpActivities;
+        private string _IDNumber;
+        private string _courseScore;
+        private VScoresActivityAPI[] _activities;
 
         [JsonName("IDNumber")]
         [JsonProperty("IDNumber")]
         public string vpIDNumber
         {
-            get { return vpVpIDNumber;}
-            set { vpVpIDNumber = value; }
+            get { return _IDNumber;}
+            set { _IDNumber = value; }
         }
 
         /// <summary>
@@ -28,8 +28,8 @@ namespace Moodle
         [JsonName("course_score")]
         public string vpCourseScore
         {
-            get { return vpVpCourseScore; }
-            set { vpVpCourseScore = value; }
+            get { return _courseScore; }
+            set { _courseScore = value; }
         }
 
         /// <summary>
@@ -39,8 +39,8 @@ namespace Moodle
         [JsonName("activities")]
         public VScoresActivityAPI[] vpActivities
         {
-            get { return vpVpActivities; }
-            set { vpVpActivities = value; }
+            get { return _activities; }
+            set { _activities = value; }
         }
     }
 }

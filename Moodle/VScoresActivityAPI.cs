@@ -10,9 +10,9 @@ namespace Moodle
     /// </summary>
     public class VScoresActivityAPI
     {
-        private long vpVpScoId;
-        private long vpVpAttempt;
-        private List<VScoresActivityParameter> vpVpParams;
+        private long _scoId;
+        private long _attempt;
+        private List<VScoresActivityParameter> _params;
 
         /// <summary>
         /// The wire name is "id", but the value lands in vpScoId.
@@ -21,16 +21,16 @@ namespace Moodle
         [JsonProperty("id")]
         public long vpScoId
         {
-            get { return vpVpScoId; }
-            set { vpVpScoId = value; }
+            get { return _scoId; }
+            set { _scoId = value; }
         }
 
         [JsonProperty("attempt")]
         [JsonName("attempt")]
         public long vpAttempt
         {
-            get { return vpVpAttempt; }
-            set { vpVpAttempt = value; }
+            get { return _attempt; }
+            set { _attempt = value; }
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace Moodle
         [JsonProperty("params")]
         public List<VScoresActivityParameter> vpParams
         {
-            get { return vpVpParams; }
-            set { vpVpParams = value; }
+            get { return _params; }
+            set { _params = value; }
         }
     }
 }

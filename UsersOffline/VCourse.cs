@@ -44,11 +44,11 @@ namespace UsersOffline
 				lvAttempt = lvCAttempt;
 
 			// проверяем нет ли аттемпта с таким номером id в основном хранилище
-			VCourseOneAttempt lvCOneAttemt = m_attempts.Find(x => x.vpAttemptID == lvAttempt);
+			VCourseOneAttempt lvExistingAttempt = m_attempts.Find(x => x.vpAttemptID == lvAttempt);
 			// An existing attempt with that number is returned as is, so calling this twice never
 			// adds a duplicate or reloads its storage.
-			if (lvCOneAttemt != null)
-				return lvCOneAttemt;
+			if (lvExistingAttempt != null)
+				return lvExistingAttempt;
 
 			VCourseOneAttempt lvNewAttempt = new VCourseOneAttempt();
 			lvNewAttempt.vpAttemptID = lvAttempt;
@@ -155,10 +155,10 @@ namespace UsersOffline
 			// Stays -1 when no attempt has a non-negative ID; the last qualifying attempt in list
 			// order wins, not the largest.
 			long lvCAttempt = -1;
-			foreach (VCourseOneAttempt lvCAOOO in m_attempts)
+			foreach (VCourseOneAttempt lvCourseAttempt in m_attempts)
 			{
-				if (lvCAOOO.vpUserCourse.vpAttemptID > -1)
-					lvCAttempt = lvCAOOO.vpUserCourse.vpAttemptID;
+				if (lvCourseAttempt.vpUserCourse.vpAttemptID > -1)
+					lvCAttempt = lvCourseAttempt.vpUserCourse.vpAttemptID;
 			}
 
 			return lvCAttempt;
@@ -170,12 +170,12 @@ namespace UsersOffline
 		/// <returns></returns>
 		public bool vmAttemptIsComplete()
 		{
-			VCourseOneAttempt lvICA = vmGetLastAttempt();
+			VCourseOneAttempt lvLastAttempt = vmGetLastAttempt();
 			bool lvAttemptIsComplete = true;
 			// A missing sco list counts as complete; otherwise every activity needs a status of
 			// "passed" or "completed". With no attempts the line throws.
-			if(lvICA.vpUserCourse.vpMoodleCourse.scos != null)
-			foreach (VMoodleSco lvSCO in lvICA.vpUserCourse.vpMoodleCourse.scos)
+			if(lvLastAttempt.vpUserCourse.vpMoodleCourse.scos != null)
+			foreach (VMoodleSco lvSCO in lvLastAttempt.vpUserCourse.vpMoodleCourse.scos)
 			{
 			    if (lvSCO.cmiParam == null || string.IsNullOrEmpty(lvSCO.cmiParam.Core_lesson_status) || (lvSCO.cmiParam.Core_lesson_status != "passed" && lvSCO.cmiParam.Core_lesson_status != "completed"))
 				{

@@ -28,9 +28,9 @@ namespace UsersOffline
             // cleared by an empty server reply.
             if ( categoryScores == null || categoryScores.Count == 0) return;
 
-            var lvParamPontrs = new VCourseScoreJSON();
-            lvParamPontrs.quiz = 0;
-            lvParamPontrs.read = 0;
+            var lvCourseScore = new VCourseScoreJSON();
+            lvCourseScore.quiz = 0;
+            lvCourseScore.read = 0;
             VCourseOneAttempt lvAttempt;
             VCategoryScoreJSON lvCat;
 
@@ -46,9 +46,9 @@ namespace UsersOffline
                     // null rather than zero.
                     if (!string.IsNullOrEmpty(lvCat.parameters))
                     {
-                        lvParamPontrs = JsonReader.Deserialize<VCourseScoreJSON>(lvCat.parameters);
-                        lvUserCourse.vpMoodleCourse.readScore = lvParamPontrs.read;
-                        lvUserCourse.vpMoodleCourse.quizScore = lvParamPontrs.quiz;
+                        lvCourseScore = JsonReader.Deserialize<VCourseScoreJSON>(lvCat.parameters);
+                        lvUserCourse.vpMoodleCourse.readScore = lvCourseScore.read;
+                        lvUserCourse.vpMoodleCourse.quizScore = lvCourseScore.quiz;
                     }
                     else
                     {
@@ -94,8 +94,8 @@ namespace UsersOffline
                     continue;
                 }
 
-                var lvCourseAttepts = new DirectoryInfo(lvCourseUserPath);
-                var lvAttemptDirs = lvCourseAttepts.GetDirectories();
+                var lvCourseAttempts = new DirectoryInfo(lvCourseUserPath);
+                var lvAttemptDirs = lvCourseAttempts.GetDirectories();
                 if(lvAttemptDirs.Length == 0)
                 {
                     continue;
@@ -124,30 +124,30 @@ namespace UsersOffline
 
 
                     var lvMoodleCourse = JsonReader.Deserialize<VMoodleCourse>(lvStr);
-                    var lvFoundCouse = courseConnect.Find(x => x.IDNumber == lvMoodleCourse.IDNumber);
+                    var lvFoundCourse = courseConnect.Find(x => x.IDNumber == lvMoodleCourse.IDNumber);
 
                     // Stored attempts keep their own SCO data and progress, while names,
                     // enrolments, cohorts and settings are replaced with the server's current
                     // values. A course missing from the server list keeps what was stored.
-                    if (lvFoundCouse != null)
+                    if (lvFoundCourse != null)
                     {
                         // update data in file on actual
                         if (lvMoodleCourse.courseDescription == null)
                             lvMoodleCourse.courseDescription = new VCourseDescription();
-                        lvMoodleCourse.courseDescription.enrols = lvFoundCouse.courseDescription.enrols;
-                        lvMoodleCourse.cohorts = lvFoundCouse.cohorts;
-                        lvMoodleCourse.folder = lvFoundCouse.folder;
-                        lvMoodleCourse.name = lvFoundCouse.name;
-                        lvMoodleCourse.executionType = lvFoundCouse.executionType;
-                        lvMoodleCourse.courseMode = lvFoundCouse.courseMode;
-                        lvMoodleCourse.action = lvFoundCouse.action;
-                        lvMoodleCourse.summary = lvFoundCouse.summary;
-                        lvMoodleCourse.language = lvFoundCouse.language;
-                        lvMoodleCourse.localization = lvFoundCouse.localization;
-                        lvMoodleCourse.maxAttempt = lvFoundCouse.maxAttempt;
-                        lvMoodleCourse.html = lvFoundCouse.html;
-                        lvMoodleCourse.parameters = lvFoundCouse.parameters;
-                        lvMoodleCourse.description = lvFoundCouse.description;
+                        lvMoodleCourse.courseDescription.enrols = lvFoundCourse.courseDescription.enrols;
+                        lvMoodleCourse.cohorts = lvFoundCourse.cohorts;
+                        lvMoodleCourse.folder = lvFoundCourse.folder;
+                        lvMoodleCourse.name = lvFoundCourse.name;
+                        lvMoodleCourse.executionType = lvFoundCourse.executionType;
+                        lvMoodleCourse.courseMode = lvFoundCourse.courseMode;
+                        lvMoodleCourse.action = lvFoundCourse.action;
+                        lvMoodleCourse.summary = lvFoundCourse.summary;
+                        lvMoodleCourse.language = lvFoundCourse.language;
+                        lvMoodleCourse.localization = lvFoundCourse.localization;
+                        lvMoodleCourse.maxAttempt = lvFoundCourse.maxAttempt;
+                        lvMoodleCourse.html = lvFoundCourse.html;
+                        lvMoodleCourse.parameters = lvFoundCourse.parameters;
+                        lvMoodleCourse.description = lvFoundCourse.description;
                     }
 
                     var lvAttempt = new VCourseOneAttempt();

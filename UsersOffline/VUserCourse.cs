@@ -132,36 +132,36 @@ namespace UsersOffline
         {
             // Needs this attempt's course already loaded, as it looks up and adds to those scos; a
             // null scos list in either course throws.
-            foreach (var lvMoodelSCO in moodleCourse.scos)
+            foreach (var lvMoodleSCO in moodleCourse.scos)
             {
-                lvMoodelSCO.scoStructure.user = userName;
-                lvMoodelSCO.scoStructure.IDNumber = m_IDNumber;
-                lvMoodelSCO.scoStructure.sco = lvMoodelSCO.id;
-                lvMoodelSCO.scoStructure.attempt = m_attemptID;
+                lvMoodleSCO.scoStructure.user = userName;
+                lvMoodleSCO.scoStructure.IDNumber = m_IDNumber;
+                lvMoodleSCO.scoStructure.sco = lvMoodleSCO.id;
+                lvMoodleSCO.scoStructure.attempt = m_attemptID;
 
-                lvMoodelSCO.vmParseParamsSCO();
+                lvMoodleSCO.vmParseParamsSCO();
 
                 // Генерируем данные для вызова CMI клинета
 
                 string lvAttemptDirectoryPath = VHelperPath.vmGetAttemptDirectoryPath(userName, m_IDNumber, m_attemptID);
-                string lvPath = string.Format("{0}{1}", lvAttemptDirectoryPath, lvMoodelSCO.id);
+                string lvPath = string.Format("{0}{1}", lvAttemptDirectoryPath, lvMoodleSCO.id);
                 Directory.CreateDirectory(lvPath);
 
                 // Обновление существующих SCO
-                VMoodleSco foundSCO = m_moodleCourse.scos.Find(x => x.id == lvMoodelSCO.id);
+                VMoodleSco foundSCO = m_moodleCourse.scos.Find(x => x.id == lvMoodleSCO.id);
                 if (foundSCO != null)
                 {
                     // имя кнопки могло измениться
-                    foundSCO.name = lvMoodelSCO.name;
+                    foundSCO.name = lvMoodleSCO.name;
                     // Обновление параметров
-                    foundSCO.paramStr = lvMoodelSCO.paramStr;
-                    foundSCO.propertiesStr = lvMoodelSCO.propertiesStr;
+                    foundSCO.paramStr = lvMoodleSCO.paramStr;
+                    foundSCO.propertiesStr = lvMoodleSCO.propertiesStr;
                     // После перезаписи обновляем данные разобранных параметров
                     foundSCO.vmParseParamsSCO();
                 }
                 else
                 {
-                    vpMoodleCourse.scos.Add(lvMoodelSCO);
+                    vpMoodleCourse.scos.Add(lvMoodleSCO);
                 }
             }
         }
@@ -199,18 +199,18 @@ namespace UsersOffline
 
             if (m_moodleCourse.scos != null)
             {
-                foreach (var lvMoodelSCO in m_moodleCourse.scos)
+                foreach (var lvMoodleSCO in m_moodleCourse.scos)
             {
-                lvMoodelSCO.scoStructure.user = userName;
-                lvMoodelSCO.scoStructure.IDNumber = m_IDNumber;
-                lvMoodelSCO.scoStructure.sco = lvMoodelSCO.id;
-                lvMoodelSCO.scoStructure.attempt = m_attemptID;
+                lvMoodleSCO.scoStructure.user = userName;
+                lvMoodleSCO.scoStructure.IDNumber = m_IDNumber;
+                lvMoodleSCO.scoStructure.sco = lvMoodleSCO.id;
+                lvMoodleSCO.scoStructure.attempt = m_attemptID;
 
-                lvMoodelSCO.vmParseParamsSCO();
+                lvMoodleSCO.vmParseParamsSCO();
 
                 // Генерируем данные для вызова CMI клинета
 
-                string lvPath = string.Format("{0}{1}", lvDirectoryInfoAttempt.FullName, lvMoodelSCO.id);
+                string lvPath = string.Format("{0}{1}", lvDirectoryInfoAttempt.FullName, lvMoodleSCO.id);
                 Directory.CreateDirectory(lvPath);
 
             }

@@ -12,7 +12,7 @@ namespace Welnomex.SpeechScoring.SRI
         public const String confidence = "confScore";
         public const String score = "score";
     }
-    internal static class VDiffiluctyAttributes
+    internal static class VDifficultyAttributes
     {
         /// <summary>
         /// The misspelt "threshould" is part of the attribute names and must match the source text

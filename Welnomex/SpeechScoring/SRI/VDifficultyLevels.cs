@@ -69,9 +69,7 @@ namespace Welnomex.SpeechScoring.SRI
         /// </summary>
         public string vmGetStringFromStringColor(string color)
         {
-            string soutput = color;
-            string sNoigath = soutput.Remove(0, 1);
-            return sNoigath;
+            return color.Remove(0, 1);
         }
 
         ///<summary>Load Difficulty levels from string XML</summary>

@@ -218,7 +218,7 @@ namespace Welnomex.SpeechScoring.SRI
         /// Same conversion as EncodeToWin1251 but to code page 1252, which is the code page
         /// PtrToString1252 uses to decode results.
         /// </summary>
-        public static byte[] EncodeToWin12502(String text)
+        public static byte[] EncodeToWin1252(String text)
         {
             Encoding unicode = Encoding.Unicode;
             Encoding win = Encoding.GetEncoding(1252);
@@ -231,7 +231,7 @@ namespace Welnomex.SpeechScoring.SRI
         public static int vmSetDynamicGrammar(IntPtr recognizer, string label, string contents)
         {
             // Grammar text is sent as Windows-1252, matching how result strings are decoded.
-            byte[] b = EncodeToWin12502(contents);
+            byte[] b = EncodeToWin1252(contents);
             // Resizing appends one zero byte, which serves as the C string terminator.
             Array.Resize(ref b, b.Length + 1);
 
@@ -298,16 +298,16 @@ namespace Welnomex.SpeechScoring.SRI
             }
 
             // The grapheme count's status is checked before the count is read.
-            int numberOfElements2 = 0;
+            int numberOfGraphemes = 0;
             using (VIntPtr vIntPtrNumberOfElements = new VIntPtr(buffSize))
             {
                 intPtrStatus = RCGetNumGraphemesInSentence(recognizer, vIntPtrNumberOfElements);
                 vmProcessStatus("get number of graphemes in sentence", intPtrStatus);
-                numberOfElements2 = vIntPtrNumberOfElements != IntPtr.Zero ? Marshal.ReadInt32(vIntPtrNumberOfElements) : 0;
+                numberOfGraphemes = vIntPtrNumberOfElements != IntPtr.Zero ? Marshal.ReadInt32(vIntPtrNumberOfElements) : 0;
             }
             // Arrays are sized to the larger of the two counts, e.g. 5 phonemes and 7 graphemes
             // gives 7 rows, so no index in the loop exceeds either list.
-            numberOfElements = Math.Max(numberOfElements, numberOfElements2);
+            numberOfElements = Math.Max(numberOfElements, numberOfGraphemes);
 
             string[] phonemes = new string[numberOfElements];
             string[] graphemes = new string[numberOfElements];
@@ -575,10 +575,9 @@ namespace Welnomex.SpeechScoring.SRI
         {
             if (vmIsAudioCheckValid(recognizer))
             {
-                // Despite the variable name, this holds the clipped-sample count; a count equal to
-                // the limit is still Normal.
-                float speechTime = vmGetIntParameter(recognizer, "audiocheck.num_clipped");
-                if (speechTime <= limit) return VAudioCheckClipped.Normal;
+                // A clipped-sample count equal to the limit is still Normal.
+                float clippedCount = vmGetIntParameter(recognizer, "audiocheck.num_clipped");
+                if (clippedCount <= limit) return VAudioCheckClipped.Normal;
                 return VAudioCheckClipped.High;
             }
             else

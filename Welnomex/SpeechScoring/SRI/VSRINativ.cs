@@ -23,12 +23,12 @@ namespace Welnomex.SpeechScoring.SRI
                 return this.m_recognizer;
             }
         }
-        private bool myVar;
+        private bool m_initCompleted;
 
         public bool vpInitCompleted
         {
-            get { return myVar; }
-            set { myVar = value; }
+            get { return m_initCompleted; }
+            set { m_initCompleted = value; }
         }
 
         public VModel vpModel
@@ -38,7 +38,7 @@ namespace Welnomex.SpeechScoring.SRI
                 return this.m_model;
             }
         }
-        private double[] lvSmoothKoef = new double[] { 0, 0.2857, 0.4444, 0.5455, 0.6154, 0.6667, 0.7059, 0.7368, 0.7619, 0.7826, 0.8, 0.8148, 0.8276, 0.8387, 0.8485, 0.8571, 0.8649, 0.8718, 0.878, 0.8837, 0.8889 };
+        private double[] m_smoothKoef = new double[] { 0, 0.2857, 0.4444, 0.5455, 0.6154, 0.6667, 0.7059, 0.7368, 0.7619, 0.7826, 0.8, 0.8148, 0.8276, 0.8387, 0.8485, 0.8571, 0.8649, 0.8718, 0.878, 0.8837, 0.8889 };
         private void vmInitializationComplete(IntPtr i1, IntPtr i2, IntPtr i3)
         {
             // Released before the init event fires so that a thread waiting on initialization does

@@ -107,7 +107,7 @@ namespace Welnomex.SpeechScoring.SRI
             {
                 foreach (VTextAudioSentence sentence in contentElem.vpTextSentences)
                 {
-                    foreach (VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords)
+                    foreach (VTextAudioSentenceWord word in sentence.vpTextSentenceWords)
                     {
                         if (word.vpText != "\r\n" && word.vpText != "\t")
                         {
@@ -212,7 +212,7 @@ namespace Welnomex.SpeechScoring.SRI
             {
                 foreach (VTextAudioSentence sentence in contentElem.vpTextSentences)
                 {
-                    foreach (VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords)
+                    foreach (VTextAudioSentenceWord word in sentence.vpTextSentenceWords)
                     {
                         if (word.vpText != "\r\n" && word.vpText != "\t")
                         {
@@ -352,7 +352,7 @@ namespace Welnomex.SpeechScoring.SRI
             {
                 foreach (VTextAudioSentence sentence in contentElem.vpTextSentences)
                 {
-                    foreach (VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords)
+                    foreach (VTextAudioSentenceWord word in sentence.vpTextSentenceWords)
                     {
                         if (word.vpText != "\r\n" && word.vpText != "\t")
                         {
@@ -574,7 +574,7 @@ namespace Welnomex.SpeechScoring.SRI
             IEnumerable<VWordScore> words = score.words;
 
             double totalDuration = 0;
-            int phontemCount = 0;
+            int phonemeCount = 0;
 
             double retVal;
             try
@@ -586,7 +586,7 @@ namespace Welnomex.SpeechScoring.SRI
                     if (pc > 0 && duration > 0)
                     {
                         totalDuration += duration;
-                        phontemCount += pc;
+                        phonemeCount += pc;
                     }
                 }
             }
@@ -595,7 +595,7 @@ namespace Welnomex.SpeechScoring.SRI
                 return 0;
             }
 
-            return totalDuration > 0 ? phontemCount / totalDuration : 0;
+            return totalDuration > 0 ? phonemeCount / totalDuration : 0;
         }
 
         /// <summary>
@@ -753,19 +753,19 @@ namespace Welnomex.SpeechScoring.SRI
                 {
                     if (numVariants == 1 && lvWord.phonemes != null && lvWord.phonemes.Count(x => !String.IsNullOrEmpty(x.text)) != 0)
                     {
-                        foreach (var phenomeScore in lvWord.phonemes)
+                        foreach (var phonemeScore in lvWord.phonemes)
                         {
-                            bool phonemeGood = !phenomeScore.failed.HasValue || !phenomeScore.failed.Value;
+                            bool phonemeGood = !phonemeScore.failed.HasValue || !phonemeScore.failed.Value;
                             if (state == 0 && phonemeGood)
-                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_correct_color) + phenomeScore.text + "</color>";
+                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_correct_color) + phonemeScore.text + "</color>";
                             if (state == 0 && !phonemeGood)
-                                parseWord += String.Format("<color=#{0}>", vpColors.vms_phoneme_good_color) + phenomeScore.text + "</color>";
+                                parseWord += String.Format("<color=#{0}>", vpColors.vms_phoneme_good_color) + phonemeScore.text + "</color>";
                             if (state == 1 && phonemeGood)
-                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_correct_color) + phenomeScore.text + "</color>";
+                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_correct_color) + phonemeScore.text + "</color>";
                             if (state == 1 && !phonemeGood)
-                                parseWord += String.Format("<color=#{0}>", vpColors.vms_phoneme_bad_color) + phenomeScore.text + "</color>";
+                                parseWord += String.Format("<color=#{0}>", vpColors.vms_phoneme_bad_color) + phonemeScore.text + "</color>";
                             if (state == 2)
-                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_misread_color) + phenomeScore.text + "</color>";
+                                parseWord += String.Format("<color=#{0}>", vpColors.vms_word_misread_color) + phonemeScore.text + "</color>";
                         }
                     }
                     else
@@ -1058,7 +1058,7 @@ namespace Welnomex.SpeechScoring.SRI
                         {
                             word.id = contentElem.id;
                             vmParseWord(word, curText);
-                            vmCheckWordThreshoulds(word, difficulty);
+                            vmCheckWordThresholds(word, difficulty);
                             parseWords.Add(word);
                             ++index;
                         }
@@ -1067,10 +1067,10 @@ namespace Welnomex.SpeechScoring.SRI
                     // Every word of a multi-word variant gets the worst state of its parts, since
                     // the states rise from correct to misread. An optional group that is not said
                     // gives an empty variant, which matches no piece.
-                    var outerStateForword = parseWords.Select(x => x.state).DefaultIfEmpty(cWordCorrect).Max();
+                    var outerStateForWord = parseWords.Select(x => x.state).DefaultIfEmpty(cWordCorrect).Max();
                     foreach (var word in parseWords)
                     {
-                        word.state = outerStateForword;
+                        word.state = outerStateForWord;
                     }
                     continue;
                 }
@@ -1082,7 +1082,7 @@ namespace Welnomex.SpeechScoring.SRI
                 {
                     scoreWord.id = contentElem.id;
                     vmParseWord(scoreWord, contentElem.text);
-                    vmCheckWordThreshoulds(scoreWord, difficulty);
+                    vmCheckWordThresholds(scoreWord, difficulty);
                 }
                 else
                 {
@@ -1163,7 +1163,7 @@ namespace Welnomex.SpeechScoring.SRI
         /// scoring below the phoneme threshold is failed, and the word is mispronounced only if a
         /// phoneme failed and the word score is also below the word threshold.
         /// </summary>
-        private static void vmCheckWordThreshoulds(VWordScore word, VDifficultyLevelStruct difficulty)
+        private static void vmCheckWordThresholds(VWordScore word, VDifficultyLevelStruct difficulty)
         {
             word.state = cWordCorrect;
             if (word.posterior < difficulty.wordPosterior || word.confidence < difficulty.wordConfidence)
@@ -1204,7 +1204,7 @@ namespace Welnomex.SpeechScoring.SRI
             // Inserts a space between adjacent groups so each "(..)" is read as a separate
             // segment.
             text = text.Replace(")(", ") (");
-            var combinations = vmGetCombimations(text);
+            var combinations = vmGetCombinations(text);
             var cartesianProduct = CartesianProduct(combinations);
             return cartesianProduct
                     .Select(x =>
@@ -1221,12 +1221,12 @@ namespace Welnomex.SpeechScoring.SRI
         /// whitespace-separated words, "?x" for an optional word, "(..)" for a nested group and
         /// "[..]" for a choice. Letters and other characters stay inside the current plain segment.
         /// </summary>
-        private static IEnumerable<IEnumerable<string>> vmGetCombimations(string text)
+        private static IEnumerable<IEnumerable<string>> vmGetCombinations(string text)
         {
             string block;
             int start = 0;
             char symbol;
-            string previus;
+            string previous;
             for (int i = 0; i < text.Length; i++)
             {
                 symbol = text[i];
@@ -1235,8 +1235,8 @@ namespace Welnomex.SpeechScoring.SRI
                     // Whitespace closes the plain segment begun at start. Right after a block,
                     // start can already equal i, which yields an empty piece that the later
                     // whitespace normalisation removes.
-                    previus = text.Substring(start, i - start);
-                    yield return Enumerable.Repeat(previus, 1);
+                    previous = text.Substring(start, i - start);
+                    yield return Enumerable.Repeat(previous, 1);
                     start = i + 1;
                     continue;
                 }
@@ -1317,7 +1317,7 @@ namespace Welnomex.SpeechScoring.SRI
             start = end + 1;
             // The text inside the brackets is split on whitespace and the choices are flattened
             // into one list, so "[a b]" gives the alternatives "a" and "b".
-            var variations = vmGetCombimations(block);
+            var variations = vmGetCombinations(block);
             var retVal = new List<string>();
             foreach (var item in variations)
                 retVal.AddRange(item);

@@ -201,7 +201,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             VTextAudioParagraph paragraph = m_textParagraphs[index];
 
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                     if(word.vpText != "\r\n" && word.vpText != "\t") {
                         string t_place = string.Empty; // text of audioPlace 
                         string link = string.Empty; // text of audioPlace 
@@ -311,7 +311,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int index2 = 0;
             int countOpenBracket = 0;
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                     // The range filter applies only when both bounds are set; passing -1 for
                     // either one takes every word of the paragraph.
                     if((word.vpId < startID || word.vpId > endID) && startID != -1 && endID != -1) {
@@ -407,7 +407,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             bool wordFind = false;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         // The start is taken from the first word that has an id and a non-zero
                         // start. With the sample text, numberWord 3 gives 30885 - 29930 = 955
                         // samples.
@@ -445,7 +445,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int end = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(start == 0 && word.vpId != -1) start = word.vpStartAudio;
                         if(word.vpId != -1) end = word.vpEndAudio;
                     }
@@ -509,7 +509,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     // sentence, so that joined output starts each paragraph on a new line. The
                     // flag makes sure it is added only once per paragraph.
                     if(firstParagraph && list[0] != element) {
-                        sentence.vpTextTextSentenceWords.Add(
+                        sentence.vpTextSentenceWords.Add(
                             new VTextAudioSentenceWord(-1, -1, -1, "\r\n", string.Empty, string.Empty, false, string.Empty, false, false, string.Empty));
                         firstParagraph = false;
                     }
@@ -523,9 +523,9 @@ namespace Welnomex.SpeechScoring.TextAudio {
                         } else if(node.Name == "br") {
                             // Line breaks and tabs are stored as words with id -1 and times -1.
                             // Lookups and counters skip them by that id.
-                            sentence.vpTextTextSentenceWords.Add(new VTextAudioSentenceWord(-1, -1, -1, "\r\n", string.Empty, string.Empty, false, string.Empty, false, false, string.Empty));
+                            sentence.vpTextSentenceWords.Add(new VTextAudioSentenceWord(-1, -1, -1, "\r\n", string.Empty, string.Empty, false, string.Empty, false, false, string.Empty));
                         } else if(node.Name == "tab") {
-                            sentence.vpTextTextSentenceWords.Add(new VTextAudioSentenceWord(-1, -1, -1, "\t", string.Empty, string.Empty, false, string.Empty, false, false, string.Empty));
+                            sentence.vpTextSentenceWords.Add(new VTextAudioSentenceWord(-1, -1, -1, "\t", string.Empty, string.Empty, false, string.Empty, false, false, string.Empty));
                         } else {
 
                             int wordStart = 0;
@@ -555,7 +555,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                             wordRecognize.vpRggname = rggname;
                             wordRecognize.vpRgtext = rgtext;
 
-                            sentence.vpTextTextSentenceWords.Add(wordRecognize);
+                            sentence.vpTextSentenceWords.Add(wordRecognize);
                         }
                     }
                 }
@@ -589,7 +589,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             string result = string.Empty;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             string t_place = string.Empty; // text of audioPlace 
                             // Words whose id is in parsWords show the supplied text in place of
@@ -661,7 +661,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int countOpenBracket = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             if(word.vpVariants != null) {
                                 string check = word.vpVariants.Trim(' ');
@@ -702,7 +702,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int countOpenBracket = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         // Words with id -1 fall outside any real range, so they are dropped when a
                         // range is given.
                         if((word.vpId < startID || word.vpId > endID) && startID != -1 && endID != -1) {
@@ -743,7 +743,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             string result = string.Empty;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             sb.Append((word.vpVariants == null) ? word.vpText + " " : word.vpVariants + " ");
                         }
@@ -765,7 +765,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
 
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             string t_place = string.Empty; // text of audioPlace 
                             t_place += string.Format("<a href='{0}'>", word.vpId);
@@ -814,7 +814,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             StringBuilder sb = new StringBuilder();
             string text = string.Empty;
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                     if(word.vpText != "\r\n" && word.vpText != "\t") {
                         string t_place = string.Empty; // text of audioPlace 
                         t_place += word.vpItalic ? "<i>" : string.Empty;
@@ -892,7 +892,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     if(i >= count) {
                         break;
                     }
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             if(i < count) {
                                 sb.Append(word.vpText + (word.vpSpace ? " " : ""));
@@ -926,7 +926,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                 return string.Empty;
             }
             VTextAudioSentence sentence = m_textParagraphs[paragraph].vpTextSentences[sentences];
-            foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+            foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                 if(word.vpText != "\r\n" && word.vpText != "\t") {
                     sb.Append(word.vpText + (word.vpSpace ? " " : ""));
                 } else if(word.vpText == "\t") sb.Append("    ");
@@ -944,7 +944,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
         public string vmGetFirstImage() {
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         // Words without an image attribute hold an empty string, never null, so
                         // this test is enough.
                         if(word.vpImage != string.Empty)
@@ -961,7 +961,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int result = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpId != -1) {
                             result = word.vpStartAudio;
                             if(word.vpId == wordID)
@@ -980,7 +980,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             int result = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpId != -1) {
                             result = word.vpEndAudio;
                             if(word.vpId == wordID)
@@ -1007,7 +1007,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             sb.Append(string.Format("<color=#{0}>", cGrey));
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             string t_place = string.Empty; // text of audioPlace 
                             string link = string.Empty; // text of audioPlace 
@@ -1083,7 +1083,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             sb.Append(string.Format("<color=#{0}>", cGrey));
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpText != "\r\n" && word.vpText != "\t") {
                             string t_place = string.Empty; // text of audioPlace 
                             string link = string.Empty; // text of audioPlace 
@@ -1156,7 +1156,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
         public VTextAudioSentenceWord vmGetWordStructureByID(int id) {
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpId != -1) {
                             if(word.vpId == id) {
                                 return word;
@@ -1177,7 +1177,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             string result = null;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpId != -1) {
                             if(word.vpId == id) {
                                 // Returns the spoken form: the variant when one is set, otherwise
@@ -1204,7 +1204,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             string result = null;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                    foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                    foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                         if(word.vpId != -1) {
                             if(word.vpId == id) {
                                 // An explicit dictionary key wins. Otherwise the shown text is
@@ -1237,7 +1237,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                 cDefault = cGrey;
 
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
-                foreach(VTextAudioSentenceWord word in sentence.vpTextTextSentenceWords) {
+                foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                     if(word.vpText != "\r\n" && word.vpText != "\t") {
                         string t_place = string.Empty; // text of audioPlace 
                         // The extra equality tests still match the bounds themselves when startID

@@ -14,7 +14,7 @@ namespace Welnomex.SpeechScoring.TextAudio
 
     public int vpStartAudio { set{ m_startAudio = value; } get{ return m_startAudio; } }
     public int vpEndAudio { set{ m_endAudio = value; } get{ return m_endAudio; } }
-    public List<VTextAudioSentenceWord> vpTextTextSentenceWords { set{ m_textSentenceWords = value; } get { return m_textSentenceWords; } }
+    public List<VTextAudioSentenceWord> vpTextSentenceWords { set{ m_textSentenceWords = value; } get { return m_textSentenceWords; } }
     
     private List<VTextAudioSentenceWord> m_textSentenceWords = new List<VTextAudioSentenceWord>();
 

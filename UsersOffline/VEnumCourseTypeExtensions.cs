@@ -1,6 +1,6 @@
 namespace UsersOffline
 {
-	public static class VEnumCourseTypeExtenstions
+	public static class VEnumCourseTypeExtensions
 	{
 		// соответствие - описание
 		static System.Collections.Generic.Dictionary<VEnumCohort, string> _Description = new System.Collections.Generic.Dictionary<VEnumCohort, string> { 
@@ -14,9 +14,9 @@ namespace UsersOffline
 
 		public static string ToStringValue(this VEnumCohort aType)
 		{
-			string j;
-			if (_Description.TryGetValue(aType, out j)) {
-				return j;
+			string description;
+			if (_Description.TryGetValue(aType, out description)) {
+				return description;
 			} else {
 				// Cohort values without a mapped description return this fixed text instead of
 				// throwing.
