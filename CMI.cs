@@ -622,7 +622,7 @@ public class VCMIParams
     /// </summary>
     private long vmToUnixTime(DateTime value)
     {
-        return (long) (value - new DateTime(0x7b2, 1, 1, 0, 0, 0, 0).ToLocalTime()).TotalSeconds;
+        return (long) (value - new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime()).TotalSeconds;
     }
     /// <summary>
     /// Whole seconds of the span, with the fraction truncated (2 min 30.7 s gives 150). Negative

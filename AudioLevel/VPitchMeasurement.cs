@@ -9,8 +9,8 @@ namespace AudioLevel
         private const int cFrameSize = 200;
         private const double cLimitVoicing = 0.85;
 
-        private static double[] FramesBuffer = new double[400];
-        private static double[] FilteredFramesBuffer = new double[400];
+        private static double[] FramesBuffer = new double[cFrameSize * 2];
+        private static double[] FilteredFramesBuffer = new double[cFrameSize * 2];
 
         private static double[] ma = new double[9];
         private static double[] mb = new double[9];
@@ -88,7 +88,7 @@ namespace AudioLevel
             double x11 = 0;
             double y11 = 0;
 
-            short[] frame = new short[200];
+            short[] frame = new short[cFrameSize];
 
             for (int i = 0; i < vCount; i++)
             {

@@ -535,7 +535,7 @@ namespace HelperSQLite {
             }
             lvCB.Append(")");
             lvVAL.Append(")");
-            lvSQL = String.Format("INSERT {0} INTO {1} {2} VALUES {3}", (aOR ?? "").ToString(), aTablename.ToString(), lvCB.ToString(), lvVAL.ToString());
+            lvSQL = String.Format("INSERT {0} INTO {1} {2} VALUES {3}", aOR ?? "", aTablename, lvCB, lvVAL);
             // The result stays -1 if any step throws, because the exception is caught below.
             long lvResult = -1;
             try {

@@ -216,7 +216,7 @@ namespace Moodle
                             // Same keep-the-highest rule as the raw score: with 40 stored, an
                             // incoming 40 changes nothing and 45 replaces it.
                             if (lvCourseSco.cmiParam.Vms_absolute_score == null || (lvAbsScore > lvCourseSco.cmiParam.Vms_absolute_score.GetValueOrDefault() && lvCourseSco.cmiParam.Vms_absolute_score != null))
-                                lvCourseSco.cmiParam.Vms_absolute_score = int.Parse(lvCoreScoreAbs.value);
+                                lvCourseSco.cmiParam.Vms_absolute_score = lvAbsScore;
                         }
 
                         // Unlike the scores, the lesson status is always overwritten. The last

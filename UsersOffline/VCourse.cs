@@ -34,7 +34,6 @@ namespace UsersOffline
 				m_attempts = new System.Collections.Generic.List<VCourseOneAttempt>();
 
 			long lvAttempt = vmGetMoodleAttemptCount();
-			long lcMax = course.maxAttempt;
 			long lvCAttempt = vmGetCountAttempt();
 
 			// The attempt number is the larger of the last attempt's ID and the last non-negative
@@ -141,7 +140,7 @@ namespace UsersOffline
 			long lvMaxAttempt = m_attempts.Max(i => i.vpAttemptID);
 
 			// выбираем последнюю попытку
-			VCourseOneAttempt lvCOA = m_attempts.First<VCourseOneAttempt>(x => x.vpAttemptID == lvMaxAttempt);
+			VCourseOneAttempt lvCOA = m_attempts.First(x => x.vpAttemptID == lvMaxAttempt);
 
 			return lvCOA;
 		}

@@ -51,9 +51,7 @@ namespace UsersOffline
 			// Single quotes in the login are doubled so they stay inside the SQL string literal; a
 			// null login is treated as an empty one.
 			string lSql= string.Format("DELETE FROM \"Users_Enrols\" WHERE \"ID_Login\" = '{0}'", (aLogin ?? string.Empty).Replace("'", "''"));
-			int result = 0;
-			result = VHelperSQLite.vmExecuteNonQuery(lSql);
-			return result;
+			return VHelperSQLite.vmExecuteNonQuery(lSql);
 		}
 	}
 }

@@ -269,7 +269,7 @@ namespace UsersOffline
                     user.vpDateExpired = new DateTime(2100, 1, 1);
 
               }
-            catch(Exception exc)
+            catch(Exception)
             {
                 // Any parse failure, such as an unknown status name, resets the state to none with
                 // no expiry instead of failing the logon.
@@ -316,8 +316,8 @@ namespace UsersOffline
                         lvUser.vpPhone2 = (String)reader["phone_2"];
                         // These two columns are turned into strings because their stored type may
                         // not be text.
-                        lvUser.vpAge = reader["model"]!= null ? ((object)reader["model"]).ToString() :null;
-                        lvUser.vpIdnumber = reader["id_number"] != null ? ((object)reader["id_number"]).ToString() : null;
+                        lvUser.vpAge = reader["model"]!= null ? reader["model"].ToString() :null;
+                        lvUser.vpIdnumber = reader["id_number"] != null ? reader["id_number"].ToString() : null;
                         lvUser.vpCountry = (String)reader["Country"];
                         lvUser.vpSalt = (String)reader["Salt"];
                         lvUser.vpLevelcode = (String)reader["difficulty_level"];

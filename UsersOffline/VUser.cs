@@ -97,8 +97,7 @@ namespace UsersOffline
                 if (!string.IsNullOrEmpty(attempt.vpUserCourse.vpMoodleCourse.folder))
                     res.Add(attempt.vpUserCourse.vpMoodleCourse.folder);
             }
-            string[] ResFolders = res.Distinct().ToArray();
-            return ResFolders;
+            return res.Distinct().ToArray();
         }
 
         public List<VCourseOneAttempt> vmGetCoursesLastAttempt()
@@ -116,14 +115,7 @@ namespace UsersOffline
 
         public bool vmIsExpired()
         {
-            var d1 = vpDateLogon;
-            DateTime d2 = vpDateLogon;
-
-            if (vpDateExpired < d2)
-                return true;
-            else
-                return false;
-
+            return vpDateExpired < vpDateLogon;
         }
         public string vmUpdateUserDB(string aConnectionName)
         {
@@ -188,9 +180,9 @@ namespace UsersOffline
                     throw new Exception(string.Format(@"ERROR: No rows were affected. Table:Enrol. SQL[{0}]", SqlUsersEnrols));
 
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                throw exc;
+                throw;
             }
             return null;
         }

@@ -59,8 +59,7 @@ namespace Welnomex.SpeechScoring.SRI
             }
             catch { return false; }
             //Loads from string
-            if (!vmLoadString(sFile, fileName, model)) return false;
-            return true;
+            return vmLoadString(sFile, fileName, model);
         }
 
         /// <summary>
@@ -104,8 +103,8 @@ namespace Welnomex.SpeechScoring.SRI
                 {
                     // Posterior, confidence and type attributes are required; a missing one throws
                     // and the whole load returns false.
-                    this.vpPosteriorThreshould = int.Parse(oNode.Attributes["posterior_threshould"].Value, System.Globalization.CultureInfo.InvariantCulture);
-                    this.vpConfidenceThreshould = int.Parse(oNode.Attributes["confidence_threshould"].Value, System.Globalization.CultureInfo.InvariantCulture);
+                    this.vpPosteriorThreshould = int.Parse(oNode.Attributes["posterior_threshould"].Value, CultureInfo.InvariantCulture);
+                    this.vpConfidenceThreshould = int.Parse(oNode.Attributes["confidence_threshould"].Value, CultureInfo.InvariantCulture);
                     this.vpType = oNode.Attributes["type"].Value;
                     // Optional attributes that are absent keep whatever value the property already
                     // had, which is zero on a fresh instance or the value from an earlier load.

@@ -35,4 +35,4 @@ namespace Welnomex.SpeechScoring.SRI
         #endregion // Properties
     } // end class
 
-} // end namespace WELNOMEX.SpeechScoring.SRI
+} // end namespace Welnomex.SpeechScoring.SRI

@@ -615,7 +615,7 @@ namespace Welnomex.SpeechScoring.SRI
         {
             // The current input volume is read before setting, so a failing read throws and the
             // new value is not applied.
-            int startLevel = vmGetIntParameter(recognizer, "audio.native.InputVolume");
+            vmGetIntParameter(recognizer, "audio.native.InputVolume");
             vmSetParameter(recognizer, "audio.native.InputVolume", value);
         }
         
@@ -871,4 +871,4 @@ namespace Welnomex.SpeechScoring.SRI
     
     } // end class VIntPtr
 
-} // end namespace Welnomex.SpeechScoring
+} // end namespace Welnomex.SpeechScoring.SRI

@@ -124,7 +124,7 @@ namespace Welnomex.SpeechScoring.SRI
                         i++;
                         phonemes.Add(ph);
                     }
-                    // pindah kata...
+                    // Skips the blank that ends this word's run.
                     i++;
 
                     word.phonemes = phonemes;
@@ -158,8 +158,6 @@ namespace Welnomex.SpeechScoring.SRI
         }
         private string vmRecognizeFile(int difficulty, string text, string file)
         {
-            int nResult = (int)VNuanceStatus.OK;
-
             // Resets the wait handle before starting so a Set left over from an earlier
             // recognition cannot be mistaken for this one finishing.
             _resetEvent.Reset();
@@ -168,11 +166,11 @@ namespace Welnomex.SpeechScoring.SRI
                 // The difficulty value is passed as the PercentFA scoring parameter and is applied
                 // before the grammar so it is in effect for this file.
                 VSRIHelper.vmSetScoringParameter(m_recognizer, VNuanceScoring.PercentFA, difficulty);
-                nResult = VSRIHelper.vmSetDynamicGrammar(m_recognizer, "MyGrammar", text);
+                VSRIHelper.vmSetDynamicGrammar(m_recognizer, "MyGrammar", text);
                 // Recognition completes asynchronously; the result arrives through the
                 // FINAL_RESULT callback, and an empty return string here only means no exception
                 // was thrown while starting.
-                nResult = VSRIHelper.vmRecognizeFile(m_recognizer, string.Empty, file);
+                VSRIHelper.vmRecognizeFile(m_recognizer, string.Empty, file);
             }
             catch (Exception ex)
             {

@@ -99,7 +99,6 @@ namespace Welnomex.SpeechScoring.SRI
                 color = cGrey;
                 
             StringBuilder cmb = new StringBuilder();
-            string resultText = string.Empty;
             cmb.Append(String.Format("<color=#{0}>", color));
             string span;
             string spanAll;
@@ -183,8 +182,7 @@ namespace Welnomex.SpeechScoring.SRI
 
             //Добавили закрывающий </color>
             cmb.Append("</color>");
-            resultText = cmb.ToString();
-            return resultText;
+            return cmb.ToString();
         }
         
         /// <summary>
@@ -194,7 +192,6 @@ namespace Welnomex.SpeechScoring.SRI
         private static string vmGetColorStringSelected(VTextAudio textAudio, SortedDictionary<int, string> parsWords, int startID, int endID, VTypeString type)
         {
             StringBuilder cmb = new StringBuilder();
-            string resultText = string.Empty;
             // Two hex digits appended to each six-digit colour as alpha: "55" dims the words when
             // a range is selected, "ff" keeps them opaque when none is.
             string color = "55";
@@ -325,8 +322,7 @@ namespace Welnomex.SpeechScoring.SRI
             } //end foreach (VTextAudioParagraph contentElem in textAudio.vpTextPages)
         
 
-            resultText = cmb.ToString();
-            return resultText;
+            return cmb.ToString();
         }
 
         /// <summary>
@@ -336,7 +332,6 @@ namespace Welnomex.SpeechScoring.SRI
         private static string vmGetColorStringResult(VTextAudio textAudio, SortedDictionary<int, string> parsWords, int startID, int endID, VTypeString type)
         {
             StringBuilder cmb = new StringBuilder();
-            string resultText = string.Empty;
             string color = "55";
             if (startID == -1 && endID == -1)
                 color = "ff";
@@ -463,8 +458,7 @@ namespace Welnomex.SpeechScoring.SRI
             } //end foreach (VTextAudioParagraph contentElem in textAudio.vpTextPages)
 
 
-            resultText = cmb.ToString();
-            return resultText;
+            return cmb.ToString();
         }
         #endregion
 
@@ -576,7 +570,6 @@ namespace Welnomex.SpeechScoring.SRI
             double totalDuration = 0;
             int phonemeCount = 0;
 
-            double retVal;
             try
             {
                 foreach (var word in words)
@@ -1171,8 +1164,7 @@ namespace Welnomex.SpeechScoring.SRI
                 word.state = cWordMisread;
                 foreach (var phoneme in word.phonemes)
                 {
-                    VPhonemeScore curPhoneme = phoneme;
-                    curPhoneme.failed = true;
+                    phoneme.failed = true;
                 }
             }
             else if (!difficulty.ExclusionWords.Contains(word.text))
@@ -1180,11 +1172,10 @@ namespace Welnomex.SpeechScoring.SRI
                 bool hasFailed = false;
                 foreach (var phoneme in word.phonemes)
                 {
-                    VPhonemeScore curPhoneme = phoneme;
-                    if (curPhoneme.score < difficulty.phoneme)
+                    if (phoneme.score < difficulty.phoneme)
                     {
                         hasFailed = true;
-                        curPhoneme.failed = true;
+                        phoneme.failed = true;
                     }
                 }
 

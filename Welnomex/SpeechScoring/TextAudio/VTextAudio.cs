@@ -196,7 +196,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
             // the end.
             if(endID == -1) endID = 10000;
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             sb.Append(string.Format("<color=#{0}>", cGrey));
             VTextAudioParagraph paragraph = m_textParagraphs[index];
 
@@ -262,8 +261,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
             // Closes the grey colour opened before the loop, which covers any text left without
             // its own colour tag.
             sb.Append("</color>");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         public string vmGetDialogText(int index, VTypeString type) {
@@ -306,8 +304,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
             VTextAudioParagraph paragraph = m_textParagraphs.Find(x => x.vpActorId == actorID);
             if(paragraph == null) return string.Empty;
             StringBuilder sb = new StringBuilder();
-            string str = string.Empty;
-            int index = 0;
             int index2 = 0;
             int countOpenBracket = 0;
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
@@ -342,14 +338,12 @@ namespace Welnomex.SpeechScoring.TextAudio {
                         }
                         index2++;
                         sb.Append(wordOrVariant);
-                        index++;
                     }
                 }
             }
             // Closes all the groups opened above, at the end, which gives the nesting.
             for(int i = 0; i < countOpenBracket; i++) sb.Append(")");
-            str = sb.ToString();
-            return str;
+            return sb.ToString();
         }
 
         private string vmClearWordText(string word) {
@@ -431,8 +425,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     break;
                 }
             }
-            int resultSampless = end - start;
-            return resultSampless;
+            return end - start;
         }
 
         /// <summary>
@@ -451,8 +444,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     }
                 }
             }
-            int resultSampless = end - start;
-            return resultSampless;
+            return end - start;
         }
 
         /// <summary>
@@ -474,13 +466,13 @@ namespace Welnomex.SpeechScoring.TextAudio {
             XmlNodeList allText = doc.GetElementsByTagName("text");
             foreach(XmlNode node in allText) {
                 XmlAttribute aSize = node.Attributes["size"];
-                m_fontSize = aSize != null ? int.Parse(node.Attributes["size"].Value) : 20;
+                m_fontSize = aSize != null ? int.Parse(aSize.Value) : 20;
 
                 XmlAttribute aFont = node.Attributes["font"];
-                m_fontName = aFont != null ? node.Attributes["font"].Value : "arial";
+                m_fontName = aFont != null ? aFont.Value : "arial";
 
                 XmlAttribute aWidth = node.Attributes["width"];
-                m_width = aWidth != null ? int.Parse(node.Attributes["width"].Value) : 802;
+                m_width = aWidth != null ? int.Parse(aWidth.Value) : 802;
             }
             // Every "p" element in the document becomes a paragraph, in document order, whatever
             // its depth. A missing descr or actor_id becomes an empty string.
@@ -488,9 +480,9 @@ namespace Welnomex.SpeechScoring.TextAudio {
             foreach(XmlNode element in list) {
                 VTextAudioParagraph paragraph = new VTextAudioParagraph();
                 XmlAttribute aDescr = element.Attributes["descr"];
-                paragraph.vpDescription = aDescr != null ? element.Attributes["descr"].Value : "";
+                paragraph.vpDescription = aDescr != null ? aDescr.Value : "";
                 XmlAttribute aActor_id = element.Attributes["actor_id"];
-                paragraph.vpActorId = aActor_id != null ? element.Attributes["actor_id"].Value : "";
+                paragraph.vpActorId = aActor_id != null ? aActor_id.Value : "";
                 m_textParagraphs.Add(paragraph);
 
                 bool firstParagraph = true;
@@ -586,7 +578,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <returns>string</returns>
         public string vmGetColorString(SortedDictionary<int, string> parsWords, VTypeString type) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
                     foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
@@ -644,8 +635,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                         sb.Append("\r\n");
                 }
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -655,8 +645,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// </summary>
         public string vmGetStringForRecognize() {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
-            int index = 0;
             int index2 = 0;
             int countOpenBracket = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
@@ -680,15 +668,13 @@ namespace Welnomex.SpeechScoring.TextAudio {
                             }
                             index2++;
                             sb.Append(wordOrVariant);
-                            index++;
                         }
                     }
                 }
             }
             // One closing bracket for each "?(" opened, so the grammar stays balanced.
             for(int i = 0; i < countOpenBracket; i++) sb.Append(")");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
         /// <summary>
         /// Same grammar as vmGetStringForRecognize, limited to word ids startID..endID. Passing -1
@@ -696,8 +682,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// </summary>
         public string vmGetStringForRecognizeAdv(int startID, int endID) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
-            int index = 0;
             int index2 = 0;
             int countOpenBracket = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
@@ -724,14 +708,12 @@ namespace Welnomex.SpeechScoring.TextAudio {
                             }
                             index2++;
                             sb.Append(wordOrVariant);
-                            index++;
                         }
                     }
                 }
             }
             for(int i = 0; i < countOpenBracket; i++) sb.Append(")");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -740,7 +722,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// </summary>
         public string vmGetStringForRecognizeSimple() {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
                     foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
@@ -750,8 +731,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     }
                 }
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -761,7 +741,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// </summary>
         public string vmGetStringHTML(int startID, int endID) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
 
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
@@ -776,7 +755,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                             } else {
                                 t_place += word.vpText + (word.vpSpace ? "&nbsp;" : "");
                             }
-                            t_place += string.Format("</a>", word.vpId);
+                            t_place += "</a>";
                             sb.Append(t_place);
                         } else if(word.vpText == "\t") {
                             string t_place = string.Empty;
@@ -800,8 +779,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                 else
                     sb.Append("<br>");
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -812,7 +790,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <returns></returns>
         public string vmGetStringParagraph(VTextAudioParagraph paragraph, VTypeString type) {
             StringBuilder sb = new StringBuilder();
-            string text = string.Empty;
             foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
                 foreach(VTextAudioSentenceWord word in sentence.vpTextSentenceWords) {
                     if(word.vpText != "\r\n" && word.vpText != "\t") {
@@ -849,8 +826,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     }
                 }
             }
-            text = sb.ToString();
-            return text;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -859,7 +835,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <returns></returns>
         public string vmGetString(VTypeString type) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             string paragraph;
             foreach(VTextAudioParagraph pars in m_textParagraphs) {
                 paragraph = vmGetStringParagraph(pars, type);
@@ -870,8 +845,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                         sb.Append("\r\n");
                 }
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -882,7 +856,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
             // count limits only real words. Line breaks and tabs are copied without counting, and
             // those met before the limit is reached are still added.
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             int i = 0;
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 if(i >= count) {
@@ -907,8 +880,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     }
                 }
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -919,7 +891,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <returns>string</returns>
         public string vmGetSentence(int paragraph, int sentences) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             // Returns an empty string when either index is past the end.
             if(paragraph >= m_textParagraphs.Count ||
                 sentences >= m_textParagraphs[paragraph].vpTextSentences.Count) {
@@ -934,8 +905,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     sb.Append(word.vpText);
                 }
             }
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
         /// <summary>
         /// Возвращает первую картинку в документе
@@ -1003,7 +973,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
             // are treated as past the end.
             if(endID == -1) endID = 10000;
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             sb.Append(string.Format("<color=#{0}>", cGrey));
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
@@ -1060,8 +1029,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                 }
             }
             sb.Append("</color>");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -1079,7 +1047,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
             }
             if(endID == -1) endID = 10000;
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             sb.Append(string.Format("<color=#{0}>", cGrey));
             foreach(VTextAudioParagraph paragraph in m_textParagraphs) {
                 foreach(VTextAudioSentence sentence in paragraph.vpTextSentences) {
@@ -1144,8 +1111,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                 }
             }
             sb.Append("</color>");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -1229,7 +1195,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// </summary>
         private string vmGetColorStringParagraphTMP(int startID, int endID, VTextAudioParagraph paragraph) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             string cDefault = string.Empty;
             if(startID == -1 && endID == -1)
                 cDefault = cBlackHTML;
@@ -1307,7 +1272,6 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <returns></returns>
         public string vmGetColorStringPageTMP(int startID, int endID, int page) {
             StringBuilder sb = new StringBuilder();
-            string result = string.Empty;
             sb.Append(string.Format("<color=#{0}>", cBlackHTML));
             // The page number is the paragraph index and is not range-checked.
             VTextAudioParagraph paragraph = m_textParagraphs[page];
@@ -1317,8 +1281,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
                     sb.Append("\r\n");
             }
             sb.Append("</color>");
-            result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
         public void Dispose() {
