@@ -55,9 +55,10 @@ namespace HelperSQLite {
     public static class VHelperSQLite {
         #region class VTableColumn
         public class VTableColumn {
-            private object _Value, _ColumnName;
+            private object _Value;
+            private string _ColumnName;
             public object Value { get{ return _Value; } set{ _Value = value; } }
-            public string ColumnName { get{ return (string)_ColumnName; } set{ _ColumnName = value; } }
+            public string ColumnName { get{ return _ColumnName; } set{ _ColumnName = value; } }
             public VTableColumn(string name, object val) {
                 this.Value = val;
                 this.ColumnName = name;

@@ -286,10 +286,10 @@ namespace UsersOffline
 		}
 
 		/// <summary>
-		/// Gets the coun attempt moodle.
+		/// Gets the count attempt moodle.
 		/// актуальню атемпту берем последнюю попытку в структуре курса
 		/// </summary>
-		/// <returns>The coun attempt moodle.</returns>
+		/// <returns>The count attempt moodle.</returns>
 		public long vmGetMoodleAttemptCount()
 		{
 			// актуальню атемпту берем последнюю попытку в структуре курса
@@ -359,7 +359,7 @@ namespace UsersOffline
 		}
 
 		/// <summary>
-		/// Enrolulles the course.
+		/// Enrolls the course.
 		/// </summary>
 		public void vmEnrollCourse()
 		{

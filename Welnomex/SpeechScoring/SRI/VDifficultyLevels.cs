@@ -37,10 +37,10 @@ namespace Welnomex.SpeechScoring.SRI
         public List<string> vpExclusionWords { get; private set; }
 
         /// <summary>
-        /// Load Diffculty Level from folder
+        /// Load Difficulty Level from folder
         /// </summary>
         /// <param name="folder">folder contains xml</param>
-        /// <param name="fileName">xlm file name</param>
+        /// <param name="fileName">xml file name</param>
         /// <param name="model">model type (AzureUS, AzureUK, Nuance...)</param>
         public bool vmLoadFromFolder(string folder, string fileName, string model)
         {

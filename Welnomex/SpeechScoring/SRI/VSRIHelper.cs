@@ -136,10 +136,10 @@ namespace Welnomex.SpeechScoring.SRI
         /// <summary>
         /// Initialize the recognizer.
         /// </summary>
-        /// <param name="eduSpeakFolder">Absolut path of Eduspeak folder: [inst]/sri_nativ_lib</param>
-        /// <param name="grammar">Seosoial grammar</param>
+        /// <param name="eduSpeakFolder">Absolute path of Eduspeak folder: [inst]/sri_nativ_lib</param>
+        /// <param name="grammar">Grammar file</param>
         /// <param name="scoring">Scoring</param>
-        /// <param name="autoPronounciation">Auto prononciation file</param>
+        /// <param name="autoPronounciation">Auto pronunciation file</param>
         /// <param name="log">Log folder</param>
         public static IntPtr vmInitialize(string eduSpeakFolder, string grammar, string scoring, string autoPronounciation, string mergeDictionary, string log)
         {
@@ -527,7 +527,7 @@ namespace Welnomex.SpeechScoring.SRI
 
 
         /// <summary>
-        /// Checks audio valume level
+        /// Checks audio volume level
         /// </summary>
         /// <param name="recognizer">[in] Recognition handle</param>
         /// <returns>Audio volume level if audio check paramater is correctly calculated, otherwise invalid.</returns>
@@ -762,7 +762,7 @@ namespace Welnomex.SpeechScoring.SRI
         /// If status is different from zero it throws exception with error message.
         /// </summary>
         /// <param name="header">Name for which the processing refers.</param>
-        /// <param name="status">Returned status fromm callback method.</param>
+        /// <param name="status">Returned status from callback method.</param>
         private static void vmProcessStatus(string header, IntPtr status)
         {
             if (status != IntPtr.Zero)
@@ -774,7 +774,7 @@ namespace Welnomex.SpeechScoring.SRI
         }
 
         /// <summary>
-        /// Sings if audio check is valid
+        /// Tells whether the audio check is valid
         /// </summary>
         /// <param name="recognizer">[in] Recognition handle</param>
         /// <returns>true - number of audio check parameters have been correctly calculated, otherwise - false.</returns>
@@ -832,7 +832,7 @@ namespace Welnomex.SpeechScoring.SRI
         }
 
         /// <summary>
-        /// Property for safe acces to internal intPointer
+        /// Property for safe access to internal intPointer
         /// </summary>
         public IntPtr vpIntPtr
         {

@@ -134,7 +134,7 @@ namespace Welnomex.SpeechScoring.SRI
 
                 // quality check
                 score.audioQuality = new VAudioQuality();
-                score.audioQuality.volumeABS = (float)VSRIHelper.vmGetAudioVolume(m_recognizer);
+                score.audioQuality.volumeABS = VSRIHelper.vmGetAudioVolume(m_recognizer);
                 score.audioQuality.snrABS = VSRIHelper.vmGetAudioSNR(m_recognizer);
                 score.audioQuality.clippedABS = VSRIHelper.vmGetAudioClipped(m_recognizer);
                 score.audioQuality.rmsABS = VSRIHelper.vmGetAudioRMS(m_recognizer);

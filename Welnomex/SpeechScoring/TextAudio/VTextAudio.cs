@@ -1035,8 +1035,8 @@ namespace Welnomex.SpeechScoring.TextAudio {
         /// <summary>
         /// GetString with indication of words by ID:startID -> endID 
         /// </summary>
-        /// <param name="audioSample">cirrent place audio</param>
-        /// <param name="startID">crrent word</param>
+        /// <param name="audioSample">current place audio</param>
+        /// <param name="startID">current word</param>
         /// <param name="endID"> all words</param>
         /// <param name="type">Enum VTypeString</param>
         /// <returns></returns>
@@ -1115,7 +1115,7 @@ namespace Welnomex.SpeechScoring.TextAudio {
         }
 
         /// <summary>
-        /// Get one struture of word by word id
+        /// Get one structure of word by word id
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
